@@ -187,7 +187,7 @@ namespace gps
 		{
 			InitializeComponent();
 
-			m_AppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + "\\";
+			m_AppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\";
 			m_DeviceID = PInvoke.GetDeviceID();
 
 			menuItemMap.MenuItems.Remove(menuItemMapLoad);

@@ -1,0 +1,204 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace gps.Tests
+{
+	/// <summary>
+	/// Drives FormMain as a user does: prepared settings and maps, menu clicks, and answers to the
+	/// dialogs and message boxes that open, given in order.
+	/// </summary>
+	static class UI
+	{
+		public const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+
+		public static string AppPath
+		{
+			get { return Path.GetDirectoryName(typeof(FormMain).Assembly.Location) + "/"; }
+		}
+
+		/// <summary>
+		/// Settings as a saved earlier run leaves them (no first start), receiver and automatic login
+		/// off, and a maps.bin with a 3x3 map at zoom 5 whose centre tile is on disk.
+		/// </summary>
+		public static void Prepare()
+		{
+			Registry.CurrentUser.DeleteSubKeyTree("Software\\Zalrevo", false);
+			RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Zalrevo");
+			foreach (string name in new string[] { "GPSEnabled", "AutoLogin", "RememberMe", "MapCalibrateGPS", "MapCalibrateTrack", "MapShowCalibratePoints", "PDAButtonsEnabled" })
+				key.SetValue(name, 0, RegistryValueKind.DWord);
+			key.Close();
+			foreach (string dir in new string[] { "_maps", "_logs", "_trks" })
+			{
+				if (Directory.Exists(AppPath + dir))
+					Directory.Delete(AppPath + dir, true);
+				Directory.CreateDirectory(AppPath + dir);
+			}
+			string tile = "5_60.032978_30.42069_60.0329_30.4197_400x400.png";
+			Directory.CreateDirectory(AppPath + "_maps/1/5");
+			using (Bitmap bmp = new Bitmap(400, 400))
+				bmp.Save(AppPath + "_maps/1/5/" + tile, System.Drawing.Imaging.ImageFormat.Png);
+			List<string> lines = new List<string> { "1", "1", "Default", "3", "3", "400", "400", "600", "600", "5", "5", "2",
+				"30.42069", "60.032978", "600", "600", "30.4197", "60.0329", "400", "400" };
+			for (int i = 0; i < 9; i++)
+				lines.Add(i == 4 ? tile : "null");
+			File.WriteAllLines(AppPath + "maps.bin", lines);
+		}
+
+		/// <summary>
+		/// Builds FormMain as Main does, answering what opens meanwhile.
+		/// </summary>
+		public static FormMain Start(params Func<Form, bool>[] answers)
+		{
+			FormMain f = null;
+			Answer(() => f = new FormMain(), answers);
+			return f;
+		}
+
+		/// <summary>
+		/// Closes the program through Start > Exit, as a user does.
+		/// </summary>
+		public static void Exit(FormMain f)
+		{
+			Click(f, "Start", "Exit");
+			// The program ends here; in the test process its timer must not tick on.
+			Get<Timer>(f, "timer").Enabled = false;
+			f.Dispose();
+		}
+
+		/// <summary>
+		/// Clicks the menu item found by its texts, answering what opens meanwhile.
+		/// </summary>
+		public static void Click(FormMain f, string top, string item, params Func<Form, bool>[] answers)
+		{
+			MenuItem m = Find(f.mainMenu.MenuItems, top);
+			foreach (string text in item.Split('/'))
+				m = Find(m.MenuItems, text);
+			Answer(() => m.PerformClick(), answers);
+		}
+
+		public static MenuItem Find(Menu.MenuItemCollection items, string text)
+		{
+			foreach (MenuItem m in items)
+				if (m.Text == text)
+					return m;
+			return null;
+		}
+
+		/// <summary>
+		/// Runs action; each window that opens meanwhile goes to the next answer, which closes it
+		/// and returns true. An answer left over, or a window with none, fails the test.
+		/// </summary>
+		public static void Answer(Action action, params Func<Form, bool>[] answers)
+		{
+			Queue<Func<Form, bool>> queue = new Queue<Func<Form, bool>>(answers);
+			List<Form> seen = new List<Form>();
+			foreach (Form open in Application.OpenForms)
+				seen.Add(open);
+			string error = null;
+			Timer timer = new Timer();
+			timer.Interval = 200;
+			timer.Tick += (s, e) =>
+			{
+				foreach (Form open in new List<Form>(EnumerateOpen()))
+				{
+					if (seen.Contains(open) || !open.Visible)
+						continue;
+					seen.Add(open);
+					if (queue.Count == 0 || !queue.Dequeue()(open))
+					{
+						error = error ?? "unexpected window: " + open.Text + " " + Message(open);
+						open.DialogResult = DialogResult.Cancel;
+					}
+				}
+			};
+			timer.Start();
+			try
+			{
+				action();
+			}
+			finally
+			{
+				timer.Stop();
+				timer.Dispose();
+			}
+			Assert.Null(error);
+			Assert.Empty(queue);
+		}
+
+		static IEnumerable<Form> EnumerateOpen()
+		{
+			List<Form> forms = new List<Form>();
+			foreach (Form open in Application.OpenForms)
+				forms.Add(open);
+			return forms;
+		}
+
+		/// <summary>
+		/// The text of a message box, or null for another window.
+		/// </summary>
+		public static string Message(Form f)
+		{
+			FieldInfo text = f.GetType().GetField("msgbox_text", Any);
+			return text == null ? null : (string)text.GetValue(f);
+		}
+
+		/// <summary>
+		/// An answer that expects a message box containing text and presses result.
+		/// </summary>
+		public static Func<Form, bool> Box(string text, DialogResult result = DialogResult.OK)
+		{
+			return f =>
+			{
+				string m = Message(f);
+				Assert.True(m != null && m.Contains(text), "expected message '" + text + "', got '" + m + "' in " + f.Text);
+				f.DialogResult = result;
+				return true;
+			};
+		}
+
+		/// <summary>
+		/// An answer that expects a dialog of type T, fills it and clicks the button with the given text.
+		/// </summary>
+		public static Func<Form, bool> Dialog<T>(Action<T> fill, string button) where T : Form
+		{
+			return f =>
+			{
+				Assert.IsType<T>(f);
+				fill((T)f);
+				Button(f, button).PerformClick();
+				return true;
+			};
+		}
+
+		public static Button Button(Form f, string text)
+		{
+			foreach (Control c in f.Controls)
+				if (c is Button && c.Text == text)
+					return (Button)c;
+			throw new ArgumentException("no button " + text + " in " + f.Text);
+		}
+
+		public static T Get<T>(object o, string name)
+		{
+			return (T)o.GetType().GetField(name, Any).GetValue(o);
+		}
+
+		public static void Set(object o, string name, object value)
+		{
+			o.GetType().GetField(name, Any).SetValue(o, value);
+		}
+
+		public static object Call(object o, string name, params object[] args)
+		{
+			return o.GetType().GetMethod(name, Any).Invoke(o, args);
+		}
+	}
+}
