@@ -86,21 +86,18 @@ namespace gps
 			// btnLogin
 			// 
 			this.btnLogin.Location = new System.Drawing.Point(8, 136);
-			this.btnLogin.Size = new System.Drawing.Size(64, 20);
 			this.btnLogin.Text = "Login";
 			this.btnLogin.Click += new System.EventHandler(this.btnLogin_Click);
 			// 
 			// btnRegister
 			// 
-			this.btnRegister.Location = new System.Drawing.Point(80, 136);
-			this.btnRegister.Size = new System.Drawing.Size(64, 20);
+			this.btnRegister.Location = new System.Drawing.Point(84, 136);
 			this.btnRegister.Text = "Register";
 			this.btnRegister.Click += new System.EventHandler(this.btnRegister_Click);
 			// 
 			// btnCancel
 			// 
-			this.btnCancel.Location = new System.Drawing.Point(152, 136);
-			this.btnCancel.Size = new System.Drawing.Size(64, 20);
+			this.btnCancel.Location = new System.Drawing.Point(160, 136);
 			this.btnCancel.Text = "Cancel";
 			this.btnCancel.Click += new System.EventHandler(this.btnCancel_Click);
 			// 

@@ -232,7 +232,7 @@ namespace gps
 			}
 
 			lTime = new Rectangle(0, m_cyClientSize - 30, 0, 0);
-			lSpeed = new Rectangle(m_cxClientSize / 2, m_cyClientSize - 30, 0, 0);
+			lSpeed = new Rectangle(m_cxClientSize / 2, m_cyClientSize - 30, m_cxClientSize / 2, 0);
 			lDebug = new Rectangle(0, m_cyClientSize - 50, 0, 0);
 			lCoords = new Rectangle(0, 20, 0, 0);
 
@@ -942,7 +942,7 @@ namespace gps
 			{
 				if (menuItemViewSpeed.Checked &&
 					m_xMouseDown > lSpeed.Left && m_xMouseDown < lSpeed.Right &&
-					m_yMouseDown > lSpeed.Top && m_yMouseDown < lSpeed.Bottom)
+					m_yMouseDown > lSpeed.Top - 14 * ResK && m_yMouseDown < lSpeed.Bottom + 2 * ResK)
 				{
 					SpeedInfo++;
 					if (SpeedInfo > 2)
@@ -1294,7 +1294,8 @@ namespace gps
 
 							try
 							{
-								bmpImages[i, j].bmp = new Bitmap(bmpImageFileName);
+								// GDI+ opens the file itself, so the path takes this system's separator
+								bmpImages[i, j].bmp = new Bitmap(bmpImageFileName.Replace('\\', Path.DirectorySeparatorChar));
 								bmpImages[i, j].bLoadRequired = false;
 							}
 							catch
@@ -1388,7 +1389,7 @@ namespace gps
 											map[m_CurrMap - 1].MapLastZoomLevel +			"\\" +
 											map[m_CurrMap - 1].partfilenames[i, j];
 
-										bmpImages[i, j].bmp = new Bitmap(bmpImageFileName);
+										bmpImages[i, j].bmp = new Bitmap(bmpImageFileName.Replace('\\', Path.DirectorySeparatorChar));
 										bmpImages[i, j].bLoadRequired = false;
 
 										AddCPoint((i * 400) + 200, (j * 400) + 200, 

@@ -61,14 +61,12 @@ namespace gps
 			// btnOK
 			// 
 			this.btnOK.Location = new System.Drawing.Point(32, 88);
-			this.btnOK.Size = new System.Drawing.Size(64, 20);
 			this.btnOK.Text = "OK";
 			this.btnOK.Click += new System.EventHandler(this.btnOK_Click);
 			// 
 			// btnCancel
 			// 
 			this.btnCancel.Location = new System.Drawing.Point(128, 88);
-			this.btnCancel.Size = new System.Drawing.Size(64, 20);
 			this.btnCancel.Text = "Cancel";
 			this.btnCancel.Click += new System.EventHandler(this.btnCancel_Click);
 			// 

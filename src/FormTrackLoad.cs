@@ -97,7 +97,7 @@ namespace gps
             { 
                 // Only the file name is shown. Delete rebuilds the full path from the same folder
                 // prefix.
-                strFileName=file.Substring(file.LastIndexOf("\\") + 1);
+                strFileName=Path.GetFileName(file);
                 lbTracks.Items.Add(strFileName); 
             }           
         }

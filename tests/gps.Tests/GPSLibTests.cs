@@ -70,5 +70,25 @@ namespace gps.Tests
 			Assert.Equal("100.0 km/h", GPSLib.SpeedToString(100f, 0));
 			Assert.Equal("62.1 mph", GPSLib.SpeedToString(100f, 1));
 		}
+
+		[Fact]
+		public void OpenFindsTheReceiverAndReadsItsFix()
+		{
+			GPSLib gl = new GPSLib();
+			using (new Receiver(3, 60.032978, 30.42069))
+			{
+				Assert.True(gl.Open());
+				Assert.Equal(3, gl.ComPort);
+				Assert.True(gl.PortOpened && gl.ValidNmea);
+				for (int i = 0; i < 30 && !GPSLib.GPSData.Status; i++)
+					System.Threading.Thread.Sleep(100);
+				Assert.True(GPSLib.GPSData.Status);
+				Assert.Equal(60.033, GPSLib.GPSData.Latitude, 2);
+				Assert.Equal(30.421, GPSLib.GPSData.Longitude, 2);
+				Assert.False(gl.Open(5));
+				Assert.False(gl.PortOpened);
+				Assert.True(gl.Close());
+			}
+		}
 	}
 }

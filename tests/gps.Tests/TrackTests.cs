@@ -72,11 +72,10 @@ namespace gps.Tests
 			{
 				UI.Click(f, "Map", "Track/Load...", UI.Dialog<FormTrackLoad>(d =>
 				{
-					// Under Mono the list shows "/a.trk": GetFiles adds '/' after the folder's backslash.
-					Assert.Equal(new[] { "a.trk", "b.trk" }, d.lbTracks.Items.Cast<string>().Select(Path.GetFileName));
+					Assert.Equal(new[] { "a.trk", "b.trk" }, d.lbTracks.Items.Cast<string>());
 					d.lbTracks.SelectedIndex = 1;
 					UI.Button(d, "Delete").PerformClick();
-					Assert.Equal(new[] { "a.trk" }, d.lbTracks.Items.Cast<string>().Select(Path.GetFileName));
+					Assert.Equal(new[] { "a.trk" }, d.lbTracks.Items.Cast<string>());
 					d.lbTracks.SelectedIndex = 0;
 				}, "Load"));
 				Assert.False(File.Exists(UI.AppPath + "_logs/b.trk"));

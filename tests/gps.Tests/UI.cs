@@ -25,15 +25,21 @@ namespace gps.Tests
 		}
 
 		/// <summary>
-		/// Settings as a saved earlier run leaves them (no first start), receiver and automatic login
-		/// off, and a maps.bin with a 3x3 map at zoom 5 whose centre tile is on disk.
+		/// Settings as a saved earlier run leaves them (no first start), automatic login off and the
+		/// receiver off or on gpsPort, and a maps.bin with a 3x3 map at zoom 5 whose centre tile is on disk.
 		/// </summary>
-		public static void Prepare()
+		public static void Prepare(int gpsPort = 0)
 		{
 			Registry.CurrentUser.DeleteSubKeyTree("Software\\Zalrevo", false);
 			RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Zalrevo");
 			foreach (string name in new string[] { "GPSEnabled", "AutoLogin", "RememberMe", "MapCalibrateGPS", "MapCalibrateTrack", "MapShowCalibratePoints", "PDAButtonsEnabled" })
 				key.SetValue(name, 0, RegistryValueKind.DWord);
+			if (gpsPort != 0)
+			{
+				key.SetValue("GPSEnabled", 1, RegistryValueKind.DWord);
+				key.SetValue("SerialComPort", gpsPort, RegistryValueKind.DWord);
+				key.SetValue("SerialBaudRate", 4800, RegistryValueKind.DWord);
+			}
 			key.Close();
 			foreach (string dir in new string[] { "_maps", "_logs", "_trks" })
 			{
@@ -41,12 +47,13 @@ namespace gps.Tests
 					Directory.Delete(AppPath + dir, true);
 				Directory.CreateDirectory(AppPath + dir);
 			}
-			string tile = "5_60.032978_30.42069_60.0329_30.4197_400x400.png";
+			// Zoom 5: 360 / (256 * 2^5) degrees of longitude a pixel, that times cos(latitude) of latitude.
+			string tile = "5_60.032978_30.42069_64.42038_21.63163_400x400.png";
 			Directory.CreateDirectory(AppPath + "_maps/1/5");
 			using (Bitmap bmp = new Bitmap(400, 400))
 				bmp.Save(AppPath + "_maps/1/5/" + tile, System.Drawing.Imaging.ImageFormat.Png);
 			List<string> lines = new List<string> { "1", "1", "Default", "3", "3", "400", "400", "600", "600", "5", "5", "2",
-				"30.42069", "60.032978", "600", "600", "30.4197", "60.0329", "400", "400" };
+				"30.42069", "60.032978", "600", "600", "21.63163", "64.42038", "400", "400" };
 			for (int i = 0; i < 9; i++)
 				lines.Add(i == 4 ? tile : "null");
 			File.WriteAllLines(AppPath + "maps.bin", lines);
@@ -184,6 +191,32 @@ namespace gps.Tests
 				if (c is Button && c.Text == text)
 					return (Button)c;
 			throw new ArgumentException("no button " + text + " in " + f.Text);
+		}
+
+		/// <summary>
+		/// Lets the program's timer run until done() holds, for at most ten seconds.
+		/// </summary>
+		public static bool Wait(Func<bool> done)
+		{
+			for (int i = 0; i < 200 && !done(); i++)
+			{
+				Application.DoEvents();
+				System.Threading.Thread.Sleep(50);
+			}
+			return done();
+		}
+
+		/// <summary>
+		/// Whether the last picture MyPaint drew has a pixel of colour c inside r.
+		/// </summary>
+		public static bool Drawn(FormMain f, Color c, Rectangle r)
+		{
+			Bitmap b = Get<Bitmap>(f, "bmpBackbuffer");
+			for (int x = r.Left; x < r.Right; x++)
+				for (int y = r.Top; y < r.Bottom; y++)
+					if (b.GetPixel(x, y).ToArgb() == c.ToArgb())
+						return true;
+			return false;
 		}
 
 		public static T Get<T>(object o, string name)
