@@ -205,7 +205,6 @@ namespace gps
 			menuItemMap.MenuItems.Remove(menuItem6);
 			menuItemMap.MenuItems.Remove(menuItemTest);
 			menuItemView.MenuItems.Remove(menuItemMapShowCalibratePoints);
-			menuItemView.MenuItems.Remove(menuItemMapShowCalibratePoints);
 			mainMenu.MenuItems.Remove(menuItemPeople);
 			gl = new GPSLib();
 			gpsData = new GPSData();
@@ -841,6 +840,9 @@ namespace gps
 		[STAThread]
 		static void Main() 
 		{
+			// GPS_SERVER points the program at another web service, such as the stand-in.
+			if (Environment.GetEnvironmentVariable("GPS_SERVER") != null)
+				Inet.m_ServerAddress = Environment.GetEnvironmentVariable("GPS_SERVER");
 			Application.Run(new FormMain());
 		}
 	

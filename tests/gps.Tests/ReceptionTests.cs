@@ -9,7 +9,7 @@ namespace gps.Tests
 		static MenuItem MapItem(FormMain f, string path)
 		{
 			MenuItem m = UI.Find(f.mainMenu.MenuItems, "Map");
-			foreach (string text in path.Split('/'))
+			foreach (string text in path.Split(new string[] { " > " }, System.StringSplitOptions.None))
 				m = UI.Find(m.MenuItems, text);
 			return m;
 		}
@@ -34,7 +34,7 @@ namespace gps.Tests
 				GPSLib gl = UI.Get<GPSLib>(f, "gl");
 				try
 				{
-					UI.Click(f, "Start", "Settings/GPS...", UI.Dialog<FormOptionsGPS>(d =>
+					UI.Click(f, "Start", "Settings > GPS...", UI.Dialog<FormOptionsGPS>(d =>
 					{
 						Assert.Equal("Auto", d.cbComPort.Text);
 						Assert.False(d.cbGPSEnabled.Checked);
@@ -43,7 +43,7 @@ namespace gps.Tests
 					Assert.True(gl.PortOpened);
 					Assert.Equal(3, UI.Get<int>(f, "m_ComPort"));
 
-					UI.Click(f, "Start", "Settings/GPS...", UI.Dialog<FormOptionsGPS>(d =>
+					UI.Click(f, "Start", "Settings > GPS...", UI.Dialog<FormOptionsGPS>(d =>
 					{
 						d.cbComPort.Text = "5";
 						d.cbBaudRate.Text = "4800";
@@ -51,7 +51,7 @@ namespace gps.Tests
 					Assert.False(gl.PortOpened);
 					Assert.False(UI.Get<bool>(f, "m_GPSEnabled"));
 
-					UI.Click(f, "Start", "Settings/GPS...", UI.Dialog<FormOptionsGPS>(d =>
+					UI.Click(f, "Start", "Settings > GPS...", UI.Dialog<FormOptionsGPS>(d =>
 					{
 						d.cbComPort.Text = "3";
 						d.cbBaudRate.Text = "Auto";
@@ -59,7 +59,7 @@ namespace gps.Tests
 					}, "OK"));
 					Assert.True(gl.PortOpened);
 
-					UI.Click(f, "Start", "Settings/GPS...", UI.Dialog<FormOptionsGPS>(d => d.cbGPSEnabled.Checked = false, "OK"));
+					UI.Click(f, "Start", "Settings > GPS...", UI.Dialog<FormOptionsGPS>(d => d.cbGPSEnabled.Checked = false, "OK"));
 					Assert.False(gl.PortOpened);
 					Assert.False(UI.Get<bool>(f, "m_GPSEnabled"));
 				}
@@ -109,10 +109,10 @@ namespace gps.Tests
 				try
 				{
 					Assert.True(UI.Wait(() => UI.Drawn(f, Color.Black, Coordinates)));
-					UI.Click(f, "Map", "View/Coordinates");
+					UI.Click(f, "Map", "View > Coordinates");
 					Assert.True(UI.Wait(() => !UI.Drawn(f, Color.Black, Coordinates)));
 
-					UI.Click(f, "Map", "View/Scroll Bars");
+					UI.Click(f, "Map", "View > Scroll Bars");
 					Assert.False(UI.Get<HScrollBar>(f, "hScrollBar").Visible);
 
 					Tap(f, 160, 232);

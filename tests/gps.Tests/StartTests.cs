@@ -27,6 +27,8 @@ namespace gps.Tests
 					Texts(UI.Find(f.mainMenu.MenuItems, "Start").MenuItems));
 				Assert.Equal(new[] { "Track", "-", "GPS Centered", "-", "View", "-", "Zoom In", "Zoom Out" },
 					Texts(UI.Find(f.mainMenu.MenuItems, "Map").MenuItems));
+				Assert.Equal(new[] { "Coordinates", "Speed", "Scroll Bars", "-", "Users" },
+					Texts(UI.Find(UI.Find(f.mainMenu.MenuItems, "Map").MenuItems, "View").MenuItems));
 				Assert.Equal(3, UI.Get<Map[]>(f, "map")[0].MapPartsX);
 				Assert.Equal(600 - Screen.PrimaryScreen.Bounds.Width / 2, UI.Get<HScrollBar>(f, "hScrollBar").Value);
 			}
@@ -43,7 +45,7 @@ namespace gps.Tests
 			FormMain f = UI.Start();
 			try
 			{
-				UI.Click(f, "Start", "Settings/General...", UI.Dialog<FormOptionsGeneral>(d =>
+				UI.Click(f, "Start", "Settings > General...", UI.Dialog<FormOptionsGeneral>(d =>
 				{
 					Assert.Equal(0, d.cbMeteringSystem.SelectedIndex);
 					Assert.False(d.cbButtons.Checked);
@@ -58,7 +60,7 @@ namespace gps.Tests
 				Assert.Equal(x - h.LargeChange / 2, h.Value);
 				Assert.False(UI.Find(UI.Find(f.mainMenu.MenuItems, "Map").MenuItems, "GPS Centered").Checked);
 
-				UI.Click(f, "Start", "Settings/General...", UI.Dialog<FormOptionsGeneral>(d => d.cbMeteringSystem.SelectedIndex = 0, "Cancel"));
+				UI.Click(f, "Start", "Settings > General...", UI.Dialog<FormOptionsGeneral>(d => d.cbMeteringSystem.SelectedIndex = 0, "Cancel"));
 				Assert.Equal(1, FormMain.m_MeteringSystem);
 			}
 			finally
@@ -74,7 +76,7 @@ namespace gps.Tests
 			UI.Prepare();
 			FormMain f = UI.Start();
 			UI.Click(f, "Start", "About...", UI.Box("Zalrevo."));
-			UI.Click(f, "Map", "View/Coordinates");
+			UI.Click(f, "Map", "View > Coordinates");
 			UI.Get<HScrollBar>(f, "hScrollBar").Value = 300;
 			File.Delete(UI.AppPath + "maps.bin");
 			UI.Exit(f);

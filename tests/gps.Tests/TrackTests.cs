@@ -38,7 +38,7 @@ namespace gps.Tests
 			FormMain f = UI.Start();
 			try
 			{
-				UI.Click(f, "Map", "Track/Enable", UI.Dialog<FormTrackNew>(d => d.tbName.Text = "ride", "OK"));
+				UI.Click(f, "Map", "Track > Enable", UI.Dialog<FormTrackNew>(d => d.tbName.Text = "ride", "OK"));
 				Assert.True(TrackItem(f, "Enable").Checked);
 				Assert.True(TrackItem(f, "Show").Checked);
 
@@ -70,7 +70,7 @@ namespace gps.Tests
 			FormMain f = UI.Start();
 			try
 			{
-				UI.Click(f, "Map", "Track/Load...", UI.Dialog<FormTrackLoad>(d =>
+				UI.Click(f, "Map", "Track > Load...", UI.Dialog<FormTrackLoad>(d =>
 				{
 					Assert.Equal(new[] { "a.trk", "b.trk" }, d.lbTracks.Items.Cast<string>());
 					d.lbTracks.SelectedIndex = 1;
@@ -99,17 +99,17 @@ namespace gps.Tests
 			string text = null;
 			try
 			{
-				UI.Click(f, "Map", "Track/Statistics", UI.Box("Track not loaded."));
-				UI.Click(f, "Map", "Track/Load...", UI.Dialog<FormTrackLoad>(d => d.lbTracks.SelectedIndex = 0, "Load"));
+				UI.Click(f, "Map", "Track > Statistics", UI.Box("Track not loaded."));
+				UI.Click(f, "Map", "Track > Load...", UI.Dialog<FormTrackLoad>(d => d.lbTracks.SelectedIndex = 0, "Load"));
 
-				UI.Click(f, "Map", "Track/Statistics", UI.Dialog<FormStats>(d => text = d.tbStats.Text, "Close"));
+				UI.Click(f, "Map", "Track > Statistics", UI.Dialog<FormStats>(d => text = d.tbStats.Text, "Close"));
 				Assert.Contains("Distance:\t\t869 m", text);
 				Assert.Contains("Speed Max.:\t72.00 Km/h", text);
 				Assert.Contains("Speed Avg.:\t36.00 Km/h", text);
 				Assert.Contains("Speed Avg. Motion:\t54.00 Km/h", text);
 
 				FormMain.m_MeteringSystem = 1;
-				UI.Click(f, "Map", "Track/Statistics", UI.Dialog<FormStats>(d => text = d.tbStats.Text, "Close"));
+				UI.Click(f, "Map", "Track > Statistics", UI.Dialog<FormStats>(d => text = d.tbStats.Text, "Close"));
 				Assert.Contains("Distance:\t\t2850 ft", text);
 			}
 			finally

@@ -25,27 +25,44 @@ namespace gps.Tests
 		}
 
 		/// <summary>
-		/// Settings as a saved earlier run leaves them (no first start), automatic login off and the
-		/// receiver off or on gpsPort, and a maps.bin with a 3x3 map at zoom 5 whose centre tile is on disk.
+		/// A first start: no settings, maps or logs, nobody logged in, and the web service
+		/// unreachable until a test starts its stand-in.
 		/// </summary>
-		public static void Prepare(int gpsPort = 0)
+		public static void Clean()
 		{
+			FormMain.m_CustomerCode = 0;
+			FormMain.m_MeteringSystem = 0;
+			Inet.m_ServerAddress = "http://127.0.0.1:9/";
 			Registry.CurrentUser.DeleteSubKeyTree("Software\\Zalrevo", false);
-			RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Zalrevo");
-			foreach (string name in new string[] { "GPSEnabled", "AutoLogin", "RememberMe", "MapCalibrateGPS", "MapCalibrateTrack", "MapShowCalibratePoints", "PDAButtonsEnabled" })
-				key.SetValue(name, 0, RegistryValueKind.DWord);
-			if (gpsPort != 0)
-			{
-				key.SetValue("GPSEnabled", 1, RegistryValueKind.DWord);
-				key.SetValue("SerialComPort", gpsPort, RegistryValueKind.DWord);
-				key.SetValue("SerialBaudRate", 4800, RegistryValueKind.DWord);
-			}
-			key.Close();
+			File.Delete(AppPath + "maps.bin");
 			foreach (string dir in new string[] { "_maps", "_logs", "_trks" })
 			{
 				if (Directory.Exists(AppPath + dir))
 					Directory.Delete(AppPath + dir, true);
 				Directory.CreateDirectory(AppPath + dir);
+			}
+		}
+
+		public static void Setting(string name, object value)
+		{
+			using (RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\Zalrevo"))
+				key.SetValue(name, value, value is int ? RegistryValueKind.DWord : RegistryValueKind.String);
+		}
+
+		/// <summary>
+		/// Settings as a saved earlier run leaves them (no first start), automatic login off and the
+		/// receiver off or on gpsPort, and a maps.bin with a 3x3 map at zoom 5 whose centre tile is on disk.
+		/// </summary>
+		public static void Prepare(int gpsPort = 0)
+		{
+			Clean();
+			foreach (string name in new string[] { "GPSEnabled", "AutoLogin", "RememberMe", "MapCalibrateGPS", "MapCalibrateTrack", "MapShowCalibratePoints", "PDAButtonsEnabled" })
+				Setting(name, 0);
+			if (gpsPort != 0)
+			{
+				Setting("GPSEnabled", 1);
+				Setting("SerialComPort", gpsPort);
+				Setting("SerialBaudRate", 4800);
 			}
 			// Zoom 5: 360 / (256 * 2^5) degrees of longitude a pixel, that times cos(latitude) of latitude.
 			string tile = "5_60.032978_30.42069_64.42038_21.63163_400x400.png";
@@ -81,12 +98,12 @@ namespace gps.Tests
 		}
 
 		/// <summary>
-		/// Clicks the menu item found by its texts, answering what opens meanwhile.
+		/// Clicks the menu item found by its texts ("Settings > GPS..."), answering what opens meanwhile.
 		/// </summary>
 		public static void Click(FormMain f, string top, string item, params Func<Form, bool>[] answers)
 		{
 			MenuItem m = Find(f.mainMenu.MenuItems, top);
-			foreach (string text in item.Split('/'))
+			foreach (string text in item.Split(new string[] { " > " }, StringSplitOptions.None))
 				m = Find(m.MenuItems, text);
 			Answer(() => m.PerformClick(), answers);
 		}
@@ -114,6 +131,8 @@ namespace gps.Tests
 			timer.Interval = 200;
 			timer.Tick += (s, e) =>
 			{
+				// An answer may open a nested dialog, which a nested Answer handles.
+				timer.Stop();
 				foreach (Form open in new List<Form>(EnumerateOpen()))
 				{
 					if (seen.Contains(open) || !open.Visible)
@@ -125,6 +144,7 @@ namespace gps.Tests
 						open.DialogResult = DialogResult.Cancel;
 					}
 				}
+				timer.Start();
 			};
 			timer.Start();
 			try
@@ -172,7 +192,8 @@ namespace gps.Tests
 		}
 
 		/// <summary>
-		/// An answer that expects a dialog of type T, fills it and clicks the button with the given text.
+		/// An answer that expects a dialog of type T, fills it and clicks the button with the given
+		/// text, if any.
 		/// </summary>
 		public static Func<Form, bool> Dialog<T>(Action<T> fill, string button) where T : Form
 		{
@@ -180,7 +201,8 @@ namespace gps.Tests
 			{
 				Assert.IsType<T>(f);
 				fill((T)f);
-				Button(f, button).PerformClick();
+				if (button != null)
+					Button(f, button).PerformClick();
 				return true;
 			};
 		}
