@@ -2693,9 +2693,10 @@ namespace gps
 					GPSToMap(ref currpos, gpsData.Longitude, gpsData.Latitude);
 					if (menuItemMapCenter.Checked)
 					{
-						hScrollBar.Value = currpos.X / zoomk - m_cxClientSize / 2;
+						// kept within the scroll bars, whose handlers grow the map at its edges
+						hScrollBar.Value = Math.Min(hScrollBar.Maximum, Math.Max(0, currpos.X / zoomk - m_cxClientSize / 2));
 						rectWindow.X = hScrollBar.Value;
-						vScrollBar.Value = currpos.Y / zoomk - m_cyClientSize / 2;
+						vScrollBar.Value = Math.Min(vScrollBar.Maximum, Math.Max(0, currpos.Y / zoomk - m_cyClientSize / 2));
 						rectWindow.Y = vScrollBar.Value;
 					}
 				}

@@ -100,6 +100,26 @@ namespace gps.Tests
 		}
 
 		[Fact]
+		public void CentredMapGrowsWhenThePositionPassesItsEdge()
+		{
+			UI.Prepare(3);
+			// 500 pixels north of the map's centre at zoom 5, above the view's reach.
+			using (new Receiver(3, 60.032978 + 500 * 0.0219375, 30.42069))
+			{
+				FormMain f = UI.Start();
+				try
+				{
+					Assert.True(UI.Wait(() => UI.Get<Map[]>(f, "map")[0].MapPartsY == 5));
+					Assert.True(UI.Wait(() => UI.Get<VScrollBar>(f, "vScrollBar").Value == UI.Get<Point>(f, "currpos").Y - 134));
+				}
+				finally
+				{
+					UI.Exit(f);
+				}
+			}
+		}
+
+		[Fact]
 		public void ViewItemsHideTheirPartsAndSpeedTapsCycle()
 		{
 			UI.Prepare(3);
