@@ -944,6 +944,7 @@ namespace gps
 			{
 				if (menuItemViewSpeed.Checked &&
 					m_xMouseDown > lSpeed.Left && m_xMouseDown < lSpeed.Right &&
+					// DrawText writes the label above its point
 					m_yMouseDown > lSpeed.Top - 14 * ResK && m_yMouseDown < lSpeed.Bottom + 2 * ResK)
 				{
 					SpeedInfo++;
