@@ -74,7 +74,7 @@ namespace gps.Tests
 		public void ReceptionShowsTheMarkAndPositionAndTheMapFollows()
 		{
 			UI.Prepare(3);
-			using (new Receiver(3, 60.032978, 30.42069, 2))
+			using (new Receiver(3, 60.032978, 30.42069, 4))
 			{
 				FormMain f = UI.Start();
 				try
