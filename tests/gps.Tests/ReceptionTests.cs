@@ -6,14 +6,6 @@ namespace gps.Tests
 {
 	public class ReceptionTests
 	{
-		static MenuItem MapItem(FormMain f, string path)
-		{
-			MenuItem m = UI.Find(f.mainMenu.MenuItems, "Map");
-			foreach (string text in path.Split(new string[] { " > " }, System.StringSplitOptions.None))
-				m = UI.Find(m.MenuItems, text);
-			return m;
-		}
-
 		static void Tap(FormMain f, int x, int y)
 		{
 			UI.Call(f, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));

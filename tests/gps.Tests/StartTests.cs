@@ -28,7 +28,7 @@ namespace gps.Tests
 				Assert.Equal(new[] { "Track", "-", "GPS Centered", "-", "View", "-", "Zoom In", "Zoom Out" },
 					Texts(UI.Find(f.mainMenu.MenuItems, "Map").MenuItems));
 				Assert.Equal(new[] { "Coordinates", "Speed", "Scroll Bars", "-", "Users" },
-					Texts(UI.Find(UI.Find(f.mainMenu.MenuItems, "Map").MenuItems, "View").MenuItems));
+					Texts(UI.Item(f, "Map", "View").MenuItems));
 				Assert.Equal(3, UI.Get<Map[]>(f, "map")[0].MapPartsX);
 				Assert.Equal(600 - Screen.PrimaryScreen.Bounds.Width / 2, UI.Get<HScrollBar>(f, "hScrollBar").Value);
 			}
@@ -58,7 +58,7 @@ namespace gps.Tests
 				int x = h.Value;
 				UI.Call(f, "OnKeyDown", new KeyEventArgs(Keys.Left));
 				Assert.Equal(x - h.LargeChange / 2, h.Value);
-				Assert.False(UI.Find(UI.Find(f.mainMenu.MenuItems, "Map").MenuItems, "GPS Centered").Checked);
+				Assert.False(UI.Item(f, "Map", "GPS Centered").Checked);
 
 				UI.Click(f, "Start", "Settings > General...", UI.Dialog<FormOptionsGeneral>(d => d.cbMeteringSystem.SelectedIndex = 0, "Cancel"));
 				Assert.Equal(1, FormMain.m_MeteringSystem);
@@ -85,7 +85,7 @@ namespace gps.Tests
 			f = UI.Start();
 			try
 			{
-				Assert.False(UI.Find(UI.Find(UI.Find(f.mainMenu.MenuItems, "Map").MenuItems, "View").MenuItems, "Coordinates").Checked);
+				Assert.False(UI.Item(f, "Map", "View > Coordinates").Checked);
 				Assert.Equal(300, UI.Get<HScrollBar>(f, "hScrollBar").Value);
 			}
 			finally

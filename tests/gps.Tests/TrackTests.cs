@@ -26,11 +26,6 @@ namespace gps.Tests
 			}
 		}
 
-		static MenuItem TrackItem(FormMain f, string text)
-		{
-			return UI.Find(UI.Find(UI.Find(f.mainMenu.MenuItems, "Map").MenuItems, "Track").MenuItems, text);
-		}
-
 		[Fact]
 		public void EnableRecordsFixesIntoTheNamedTrack()
 		{
@@ -39,8 +34,8 @@ namespace gps.Tests
 			try
 			{
 				UI.Click(f, "Map", "Track > Enable", UI.Dialog<FormTrackNew>(d => d.tbName.Text = "ride", "OK"));
-				Assert.True(TrackItem(f, "Enable").Checked);
-				Assert.True(TrackItem(f, "Show").Checked);
+				Assert.True(UI.Item(f, "Map", "Track > Enable").Checked);
+				Assert.True(UI.Item(f, "Map", "Track > Show").Checked);
 
 				GPSLib.GPSData = new GPSData { Status = true, Latitude = 60.03f, Longitude = 30.42f, Altitude = 12f, Speed = 40f, Course = 45f };
 				UI.Call(f, "DecodeData");
@@ -81,7 +76,7 @@ namespace gps.Tests
 				Assert.False(File.Exists(UI.AppPath + "_logs/b.trk"));
 				Assert.Equal(2, UI.Get<Track[]>(f, "track").Length);
 				Assert.Equal(36f, UI.Get<float>(f, "m_TrackMaxSpeed"));
-				Assert.True(TrackItem(f, "Show").Checked);
+				Assert.True(UI.Item(f, "Map", "Track > Show").Checked);
 			}
 			finally
 			{

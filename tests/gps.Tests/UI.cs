@@ -102,10 +102,19 @@ namespace gps.Tests
 		/// </summary>
 		public static void Click(FormMain f, string top, string item, params Func<Form, bool>[] answers)
 		{
+			MenuItem m = Item(f, top, item);
+			Answer(() => m.PerformClick(), answers);
+		}
+
+		/// <summary>
+		/// The menu item under the main menu's top item, found by its texts ("View > Users").
+		/// </summary>
+		public static MenuItem Item(FormMain f, string top, string item)
+		{
 			MenuItem m = Find(f.mainMenu.MenuItems, top);
 			foreach (string text in item.Split(new string[] { " > " }, StringSplitOptions.None))
 				m = Find(m.MenuItems, text);
-			Answer(() => m.PerformClick(), answers);
+			return m;
 		}
 
 		public static MenuItem Find(Menu.MenuItemCollection items, string text)
@@ -123,9 +132,7 @@ namespace gps.Tests
 		public static void Answer(Action action, params Func<Form, bool>[] answers)
 		{
 			Queue<Func<Form, bool>> queue = new Queue<Func<Form, bool>>(answers);
-			List<Form> seen = new List<Form>();
-			foreach (Form open in Application.OpenForms)
-				seen.Add(open);
+			List<Form> seen = OpenForms();
 			string error = null;
 			Timer timer = new Timer();
 			timer.Interval = 200;
@@ -133,7 +140,7 @@ namespace gps.Tests
 			{
 				// An answer may open a nested dialog, which a nested Answer handles.
 				timer.Stop();
-				foreach (Form open in new List<Form>(EnumerateOpen()))
+				foreach (Form open in OpenForms())
 				{
 					if (seen.Contains(open) || !open.Visible)
 						continue;
@@ -160,7 +167,8 @@ namespace gps.Tests
 			Assert.Empty(queue);
 		}
 
-		static IEnumerable<Form> EnumerateOpen()
+		// A copy, since closing a form changes Application.OpenForms.
+		static List<Form> OpenForms()
 		{
 			List<Form> forms = new List<Form>();
 			foreach (Form open in Application.OpenForms)

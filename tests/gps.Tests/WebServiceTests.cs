@@ -148,7 +148,7 @@ namespace gps.Tests
 			{
 				Assert.Equal("1", server.Get("a=r&l=anna&p=secret&e=a@example.com&n=&c=&cn=&d=device1"));
 				FormMain f = UI.Start();
-				MenuItem login = UI.Find(UI.Find(f.mainMenu.MenuItems, "Start").MenuItems, "Login/Register...");
+				MenuItem login = UI.Item(f, "Start", "Login/Register...");
 				UI.Click(f, "Start", "Login/Register...",
 					UI.Dialog<FormLogin>(d => { d.tbLogin.Text = "anna"; d.tbPassword.Text = "wrong"; }, "Login"),
 					UI.Box("Cannot login. Invalid login and/or password."),
