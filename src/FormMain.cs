@@ -918,8 +918,8 @@ namespace gps
 			{
 				if (bMouseDown == true)
 				{
-					hScrollBar.Value = hScrollBar.Value + m_xMousePrev - e.X;
-					vScrollBar.Value = vScrollBar.Value + m_yMousePrev - e.Y;
+					hScrollBar.Value = Math.Min(hScrollBar.Maximum, Math.Max(0, hScrollBar.Value + m_xMousePrev - e.X));
+					vScrollBar.Value = Math.Min(vScrollBar.Maximum, Math.Max(0, vScrollBar.Value + m_yMousePrev - e.Y));
 					MyPaint();
 				}
 			}
@@ -1140,8 +1140,8 @@ namespace gps
 					}
 					else if (menuItemMapNavigate.Checked)
 					{
-						hScrollBar.Value = hScrollBar.Value + m_xMouseDown - m_cxClientSize / 2;
-						vScrollBar.Value = vScrollBar.Value + m_yMouseDown - m_cyClientSize / 2;
+						hScrollBar.Value = Math.Min(hScrollBar.Maximum, Math.Max(0, hScrollBar.Value + m_xMouseDown - m_cxClientSize / 2));
+						vScrollBar.Value = Math.Min(vScrollBar.Maximum, Math.Max(0, vScrollBar.Value + m_yMouseDown - m_cyClientSize / 2));
 					}
 				}
 			}
@@ -3134,6 +3134,16 @@ namespace gps
 			}
 		}
 
+		// The arrows go to FormMain_KeyDown, not to moving the focus between the scroll bars.
+		protected override bool IsInputKey(Keys keyData)
+		{
+			if (keyData == Keys.Left || keyData == Keys.Right || keyData == Keys.Up || keyData == Keys.Down)
+			{
+				return true;
+			}
+			return base.IsInputKey(keyData);
+		}
+
 		private void FormMain_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
 		{
 			if (m_CurrMap != 0 && m_PDAButtonsEnabled)
@@ -3141,19 +3151,19 @@ namespace gps
 				switch (e.KeyData)
 				{
 					case System.Windows.Forms.Keys.Left:
-						hScrollBar.Value -= hScrollBar.LargeChange / 2;
+						hScrollBar.Value = Math.Max(0, hScrollBar.Value - hScrollBar.LargeChange / 2);
 						menuItemMapCenter.Checked = false;
 						break;
 					case System.Windows.Forms.Keys.Right:
-						hScrollBar.Value += hScrollBar.LargeChange / 2;
+						hScrollBar.Value = Math.Min(hScrollBar.Maximum, hScrollBar.Value + hScrollBar.LargeChange / 2);
 						menuItemMapCenter.Checked = false;
 						break;
 					case System.Windows.Forms.Keys.Up:
-						vScrollBar.Value -= vScrollBar.LargeChange / 2;
+						vScrollBar.Value = Math.Max(0, vScrollBar.Value - vScrollBar.LargeChange / 2);
 						menuItemMapCenter.Checked = false;
 						break;
 					case System.Windows.Forms.Keys.Down:
-						vScrollBar.Value += vScrollBar.LargeChange / 2;
+						vScrollBar.Value = Math.Min(vScrollBar.Maximum, vScrollBar.Value + vScrollBar.LargeChange / 2);
 						menuItemMapCenter.Checked = false;
 						break;
 					case System.Windows.Forms.Keys.Return:

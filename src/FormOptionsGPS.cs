@@ -126,7 +126,7 @@ namespace gps
 			// 
 			this.btnOK.Location = new System.Drawing.Point(32, 232);
 			this.btnOK.Name = "btnOK";
-			this.btnOK.Size = new System.Drawing.Size(64, 20);
+			this.btnOK.Size = new System.Drawing.Size(64, 22);
 			this.btnOK.TabIndex = 10;
 			this.btnOK.Text = "OK";
 			this.btnOK.Click += new System.EventHandler(this.btnOK_Click);
@@ -135,7 +135,7 @@ namespace gps
 			// 
 			this.btnCancel.Location = new System.Drawing.Point(128, 232);
 			this.btnCancel.Name = "btnCancel";
-			this.btnCancel.Size = new System.Drawing.Size(64, 20);
+			this.btnCancel.Size = new System.Drawing.Size(64, 22);
 			this.btnCancel.TabIndex = 9;
 			this.btnCancel.Text = "Cancel";
 			this.btnCancel.Click += new System.EventHandler(this.btnCancel_Click);
@@ -309,9 +309,9 @@ namespace gps
 			cbBaudRate.Location = new System.Drawing.Point(96 * FormMain.ResK, 43 * FormMain.ResK);
 			cbBaudRate.Size = new System.Drawing.Size(100 * FormMain.ResK, 21 * FormMain.ResK);
 			btnOK.Location = new System.Drawing.Point(32 * FormMain.ResK, 232 * FormMain.ResK);
-			btnOK.Size = new System.Drawing.Size(64 * FormMain.ResK, 20 * FormMain.ResK);
+			btnOK.Size = new System.Drawing.Size(64 * FormMain.ResK, 22 * FormMain.ResK);
 			btnCancel.Location = new System.Drawing.Point(128 * FormMain.ResK, 232 * FormMain.ResK);
-			btnCancel.Size = new System.Drawing.Size(64 * FormMain.ResK, 20 * FormMain.ResK);
+			btnCancel.Size = new System.Drawing.Size(64 * FormMain.ResK, 22 * FormMain.ResK);
 			lGPS.Location = new System.Drawing.Point(32 * FormMain.ResK, 0 * FormMain.ResK);
 			lGPS.Size = new System.Drawing.Size(184 * FormMain.ResK, 20 * FormMain.ResK);
 			lNet.Location = new System.Drawing.Point(24 * FormMain.ResK, 104 * FormMain.ResK);

@@ -32,7 +32,7 @@ namespace gps
 			// btnClose
 			// 
 			this.btnClose.Location = new System.Drawing.Point(80, 240);
-			this.btnClose.Size = new System.Drawing.Size(64, 20);
+			this.btnClose.Size = new System.Drawing.Size(64, 22);
 			this.btnClose.Text = "Close";
 			this.btnClose.Click += new System.EventHandler(this.btnClose_Click);
 			// 
@@ -67,7 +67,7 @@ namespace gps
 		private void FormStats_Resize(object sender, System.EventArgs e)
 		{
 			btnClose.Location = new System.Drawing.Point(80 * FormMain.ResK, 240 * FormMain.ResK);
-			btnClose.Size = new System.Drawing.Size(64 * FormMain.ResK, 20 * FormMain.ResK);
+			btnClose.Size = new System.Drawing.Size(64 * FormMain.ResK, 22 * FormMain.ResK);
 			tbStats.Location = new System.Drawing.Point(8 * FormMain.ResK, 8 * FormMain.ResK);
 			tbStats.Size = new System.Drawing.Size(224 * FormMain.ResK, 216 * FormMain.ResK);
 		}

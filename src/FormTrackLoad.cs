@@ -39,14 +39,14 @@ namespace gps
             // btnOK
             // 
             this.btnOK.Location = new System.Drawing.Point(8, 232);
-            this.btnOK.Size = new System.Drawing.Size(56, 20);
+            this.btnOK.Size = new System.Drawing.Size(56, 22);
             this.btnOK.Text = "Load";
             this.btnOK.Click += new System.EventHandler(this.btnOK_Click);
             // 
             // btnCancel
             // 
             this.btnCancel.Location = new System.Drawing.Point(168, 232);
-            this.btnCancel.Size = new System.Drawing.Size(56, 20);
+            this.btnCancel.Size = new System.Drawing.Size(56, 22);
             this.btnCancel.Text = "Cancel";
             this.btnCancel.Click += new System.EventHandler(this.btnCancel_Click);
             // 
@@ -58,7 +58,7 @@ namespace gps
             // btnDelete
             // 
             this.btnDelete.Location = new System.Drawing.Point(88, 232);
-            this.btnDelete.Size = new System.Drawing.Size(56, 20);
+            this.btnDelete.Size = new System.Drawing.Size(56, 22);
             this.btnDelete.Text = "Delete";
             this.btnDelete.Click += new System.EventHandler(this.btnDelete_Click);
             // 
@@ -119,13 +119,13 @@ namespace gps
             // Repeats the designer layout scaled by FormMain.ResK, so it must be kept in step with
             // InitializeComponent. With ResK 2, the 224x210 list becomes 448x420.
             btnOK.Location = new Point(8 * FormMain.ResK, 232 * FormMain.ResK);
-            btnOK.Size = new Size(56 * FormMain.ResK, 20 * FormMain.ResK);
+            btnOK.Size = new Size(56 * FormMain.ResK, 22 * FormMain.ResK);
             btnCancel.Location = new Point(168 * FormMain.ResK, 232 * FormMain.ResK); 
-            btnCancel.Size = new Size(56 * FormMain.ResK, 20 * FormMain.ResK);
+            btnCancel.Size = new Size(56 * FormMain.ResK, 22 * FormMain.ResK);
             lbTracks.Location = new Point(8 * FormMain.ResK, 8 * FormMain.ResK); 
             lbTracks.Size = new Size(224 * FormMain.ResK, 210 * FormMain.ResK);
             btnDelete.Location = new Point(88 * FormMain.ResK, 232 * FormMain.ResK);
-            btnDelete.Size = new Size(56 * FormMain.ResK, 20 * FormMain.ResK);
+            btnDelete.Size = new Size(56 * FormMain.ResK, 22 * FormMain.ResK);
         }
     }
 }// namespace gps

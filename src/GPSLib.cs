@@ -200,16 +200,25 @@ namespace gps
 			{
 				if (f[0] == "$GPRMC" && f.Length >= 10)
 				{
-					d.Status = f[2] == "A";
-					if (d.Status)
+					// Read whole before d changes, so that a refused sentence leaves it as it was.
+					if (f[2] == "A")
 					{
-						d.Latitude = Coordinate(f[3], f[4], 2, ref d.LatitudeString);
-						d.Longitude = Coordinate(f[5], f[6], 3, ref d.LongitudeString);
-						d.Speed = Number(f[7]) * 1.852f;
-						d.Course = Number(f[8]);
-						d.TimeGPS = new DateTime(2000 + Int(f[9], 4), Int(f[9], 2), Int(f[9], 0),
+						string latText = null, lonText = null;
+						float lat = Coordinate(f[3], f[4], 2, ref latText);
+						float lon = Coordinate(f[5], f[6], 3, ref lonText);
+						float speed = Number(f[7]) * 1.852f;
+						float course = Number(f[8]);
+						DateTime time = new DateTime(2000 + Int(f[9], 4), Int(f[9], 2), Int(f[9], 0),
 							Int(f[1], 0), Int(f[1], 2), Int(f[1], 4), DateTimeKind.Utc);
+						d.Latitude = lat;
+						d.LatitudeString = latText;
+						d.Longitude = lon;
+						d.LongitudeString = lonText;
+						d.Speed = speed;
+						d.Course = course;
+						d.TimeGPS = time;
 					}
+					d.Status = f[2] == "A";
 				}
 				else if (f[0] == "$GPGGA" && f.Length >= 10)
 				{
@@ -244,9 +253,10 @@ namespace gps
 			return result;
 		}
 
+		// An empty field (a receiver standing still may leave the course out) reads as 0.
 		private static float Number(string s)
 		{
-			return Convert.ToSingle(s, CultureInfo.InvariantCulture);
+			return s == "" ? 0f : Convert.ToSingle(s, CultureInfo.InvariantCulture);
 		}
 
 		private static int Int(string s, int index)
@@ -255,15 +265,15 @@ namespace gps
 		}
 
 		/// <summary>
-		/// Metres between two points on a sphere (spherical law of cosines). Equal points may give
-		/// NaN through rounding.
+		/// Metres between two points on a sphere (spherical law of cosines).
 		/// </summary>
 		public static double GPSDistance(double lon1, double lat1, double lon2, double lat2)
 		{
 			double rad = Math.PI / 180d;
-			return 6371000d * Math.Acos(
-				Math.Sin(lat1 * rad) * Math.Sin(lat2 * rad) +
-				Math.Cos(lat1 * rad) * Math.Cos(lat2 * rad) * Math.Cos((lon2 - lon1) * rad));
+			double cos = Math.Sin(lat1 * rad) * Math.Sin(lat2 * rad) +
+				Math.Cos(lat1 * rad) * Math.Cos(lat2 * rad) * Math.Cos((lon2 - lon1) * rad);
+			// Rounding can take it just past 1 for equal points.
+			return 6371000d * Math.Acos(Math.Max(-1d, Math.Min(1d, cos)));
 		}
 
 		/// <summary>

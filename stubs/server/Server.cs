@@ -111,11 +111,12 @@ namespace gps.stubs
 					a.ShowTo = int.Parse(q["s"], Inv);
 					return "1";
 				case "g":
-					// Every account is in room 1; rooms are joined only from the chat.
+					// Every account is in room 1; rooms are joined only from the chat, and so are one's
+					// own users: there are none, so My Users Only is left out as Nobody is.
 					StringBuilder sb = new StringBuilder();
 					if (q["r"] == "1")
 						foreach (Account user in accounts)
-							if (user.ShowTo != 3)
+							if (user.ShowTo == 1)
 								sb.Append(user.Code + "\r\n" + user.Login + "\r\n" + user.Latitude + "\r\n" + user.Longitude + "\r\n" + user.Altitude + "\r\n");
 					return sb.Length > 0 ? sb.ToString() : "0";
 				case "gm":

@@ -32,10 +32,13 @@ namespace gps.Tests
 		}
 
 		[Fact]
-		public void StatusVIsNmeaWithoutAFix()
+		public void StandingStillWithNoCourseIsAFixAndStatusVIsNot()
 		{
 			GPSData d = new GPSData();
-			Assert.True(GPSLib.Decode(Sentence("GPRMC,123519,A,6001.979,N,03025.241,E,000.0,000.0,141226,,"), d));
+			d.Course = 90f;
+			Assert.True(GPSLib.Decode(Sentence("GPRMC,123519,A,6001.979,N,03025.241,E,000.0,,141226,,"), d));
+			Assert.True(d.Status);
+			Assert.Equal(0f, d.Course);
 			Assert.True(GPSLib.Decode(Sentence("GPRMC,123520,V,,,,,,,141226,,"), d));
 			Assert.False(d.Status);
 		}
@@ -48,6 +51,8 @@ namespace gps.Tests
 			Assert.False(GPSLib.Decode(good.Substring(0, good.Length - 2) + "00", d));
 			Assert.False(GPSLib.Decode(good.Replace("6001", "6101"), d));
 			Assert.False(GPSLib.Decode(Sentence("GPGSV,1,1,00"), d));
+			// a good checksum but a short date: refused, and nothing of it is kept
+			Assert.False(GPSLib.Decode(Sentence("GPRMC,123519,A,6001.979,N,03025.241,E,021.6,045.0,1412,,"), d));
 			Assert.False(d.Status);
 			Assert.Equal(0f, d.Latitude);
 		}
@@ -58,6 +63,8 @@ namespace gps.Tests
 			// One degree of longitude on the equator; one degree of latitude anywhere.
 			Assert.Equal(111194.9, GPSLib.GPSDistance(0, 0, 1, 0), 0);
 			Assert.Equal(111194.9, GPSLib.GPSDistance(30.4, 60, 30.4, 61), 0);
+			// equal points, where rounding takes the cosine just past 1
+			Assert.Equal(0d, GPSLib.GPSDistance(30.4, 7.1801, 30.4, 7.1801));
 		}
 
 		[Fact]

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
@@ -38,6 +39,14 @@ namespace gps.Tests
 			}
 		}
 
+		// A key as Windows Forms hands it on: first as a dialog key, then to the window if not taken.
+		static void Key(Form f, Keys k)
+		{
+			Message m = Message.Create(f.Handle, 0x100, (IntPtr)(int)k, IntPtr.Zero);	// WM_KEYDOWN
+			if (!f.PreProcessMessage(ref m))
+				UI.Call(f, "WndProc", m);
+		}
+
 		[Fact]
 		public void SettingsGeneralSetsUnitsAndArrowKeys()
 		{
@@ -54,11 +63,17 @@ namespace gps.Tests
 				}, "OK"));
 				Assert.Equal(1, FormMain.m_MeteringSystem);
 
+				// Shown and focused, as Application.Run leaves it, the form has the arrows taken as dialog keys.
+				f.Show();
 				HScrollBar h = UI.Get<HScrollBar>(f, "hScrollBar");
-				int x = h.Value;
-				UI.Call(f, "OnKeyDown", new KeyEventArgs(Keys.Left));
+				int x = h.Value, max = h.Maximum;
+				Key(f, Keys.Left);
 				Assert.Equal(x - h.LargeChange / 2, h.Value);
 				Assert.False(UI.Item(f, "Map", "GPS Centered").Checked);
+				// past the left edge the map grows
+				h.Value = 50;
+				Key(f, Keys.Left);
+				Assert.True(h.Maximum > max);
 
 				UI.Click(f, "Start", "Settings > General...", UI.Dialog<FormOptionsGeneral>(d => d.cbMeteringSystem.SelectedIndex = 0, "Cancel"));
 				Assert.Equal(1, FormMain.m_MeteringSystem);

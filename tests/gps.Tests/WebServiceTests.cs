@@ -57,14 +57,22 @@ namespace gps.Tests
 					UI.Call(f, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 20, 100, 0));
 					Assert.Equal(430 - 100, h.Value);
 
-					// The left edge adds five columns; the view stays on the same place, now column 5.
-					h.Value = 0;
+					// A quick drag past the left edge adds five columns; the view stays on the same place, now column 5.
+					UI.Call(f, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 0, 100, 0));
+					UI.Call(f, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 1, 400, 100, 0));
+					UI.Call(f, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 400, 100, 0));
 					Map m = Maps(f)[0];
 					Assert.Equal(8, m.MapPartsX);
 					Assert.Equal(2600, m.cpoints[0].X);
 					Assert.Equal(330 + 2000, h.Value);
 					Assert.True(UI.Wait(() => Maps(f)[0].partfilenames[5, 1] != "null"));
 					Assert.True(File.Exists(UI.AppPath + "_maps/1/5/" + Maps(f)[0].partfilenames[5, 1]));
+
+					// A tap at the top, near its edge, adds two rows.
+					UI.Get<VScrollBar>(f, "vScrollBar").Value = 50;
+					UI.Call(f, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 120, 2, 0));
+					UI.Call(f, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 120, 2, 0));
+					Assert.Equal(5, Maps(f)[0].MapPartsY);
 				}
 				finally
 				{
