@@ -6,12 +6,6 @@ namespace gps.Tests
 {
 	public class ReceptionTests
 	{
-		static void Tap(FormMain f, int x, int y)
-		{
-			UI.Call(f, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
-			UI.Call(f, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
-		}
-
 		// Where MyPaint writes the G mark and the coordinates on the 240x268 map.
 		static readonly Rectangle GMark = new Rectangle(6, 224, 14, 16);
 		static readonly Rectangle Coordinates = new Rectangle(6, 6, 200, 16);
@@ -127,10 +121,10 @@ namespace gps.Tests
 					UI.Click(f, "Map", "View > Scroll Bars");
 					Assert.False(UI.Get<HScrollBar>(f, "hScrollBar").Visible);
 
-					Tap(f, 160, 232);
+					UI.Tap(f, 160, 232);
 					Assert.Equal(1, UI.Get<int>(f, "SpeedInfo"));
-					Tap(f, 160, 232);
-					Tap(f, 160, 232);
+					UI.Tap(f, 160, 232);
+					UI.Tap(f, 160, 232);
 					Assert.Equal(0, UI.Get<int>(f, "SpeedInfo"));
 
 					UI.Click(f, "Map", "GPS Centered");

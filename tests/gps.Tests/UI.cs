@@ -249,6 +249,25 @@ namespace gps.Tests
 			return false;
 		}
 
+		/// <summary>
+		/// A tap with the pen at x, y, as FormMain's mouse handlers get it.
+		/// </summary>
+		public static void Tap(FormMain f, int x, int y)
+		{
+			Call(f, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+			Call(f, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+		}
+
+		/// <summary>
+		/// The pen put down at x0, y0, moved in one step to x1, y1 and lifted there.
+		/// </summary>
+		public static void Drag(FormMain f, int x0, int y0, int x1, int y1)
+		{
+			Call(f, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, x0, y0, 0));
+			Call(f, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 1, x1, y1, 0));
+			Call(f, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, x1, y1, 0));
+		}
+
 		public static T Get<T>(object o, string name)
 		{
 			return (T)o.GetType().GetField(name, Any).GetValue(o);

@@ -49,18 +49,13 @@ namespace gps.Tests
 				{
 					HScrollBar h = UI.Get<HScrollBar>(f, "hScrollBar");
 					// A drag moves the map with the pen; a tap re-centres it on the tapped point.
-					UI.Call(f, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 100, 100, 0));
-					UI.Call(f, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 1, 150, 100, 0));
-					UI.Call(f, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 150, 100, 0));
+					UI.Drag(f, 100, 100, 150, 100);
 					Assert.Equal(480 - 50, h.Value);
-					UI.Call(f, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 20, 100, 0));
-					UI.Call(f, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 20, 100, 0));
+					UI.Tap(f, 20, 100);
 					Assert.Equal(430 - 100, h.Value);
 
 					// A quick drag past the left edge adds five columns; the view stays on the same place, now column 5.
-					UI.Call(f, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 0, 100, 0));
-					UI.Call(f, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 1, 400, 100, 0));
-					UI.Call(f, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 400, 100, 0));
+					UI.Drag(f, 0, 100, 400, 100);
 					Map m = Maps(f)[0];
 					Assert.Equal(8, m.MapPartsX);
 					Assert.Equal(2600, m.cpoints[0].X);
@@ -70,8 +65,7 @@ namespace gps.Tests
 
 					// A tap at the top, near its edge, adds two rows.
 					UI.Get<VScrollBar>(f, "vScrollBar").Value = 50;
-					UI.Call(f, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 120, 2, 0));
-					UI.Call(f, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 120, 2, 0));
+					UI.Tap(f, 120, 2);
 					Assert.Equal(5, Maps(f)[0].MapPartsY);
 				}
 				finally
