@@ -13,6 +13,7 @@ namespace gps
 	using System.Threading;
 	using Microsoft.Win32;
 	using System.Globalization;
+	using System.Security.Cryptography;
 
 	public class FormMain : System.Windows.Forms.Form
 	{
@@ -933,7 +934,7 @@ namespace gps
 
 		private void FormMain_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
-			int nearestpointsindex = 0;
+			int nearestpointsindex = -1;
 			float dist = float.MaxValue;
 			float mindist = float.MaxValue;
 			bMouseDown = false;
@@ -1078,7 +1079,7 @@ namespace gps
 
 						FormCalibration fmCalibration = new FormCalibration();
 						
-						if (nearestpointsindex == 0)
+						if (nearestpointsindex == -1)
 						{
 							fmCalibration.Text							= "Add CPoint";
 							fmCalibration.btnOK.Text					= "Add";
@@ -1112,7 +1113,7 @@ namespace gps
 						dr = fmCalibration.ShowDialog();
 						if (dr == DialogResult.OK)
 						{
-							if (nearestpointsindex == 0)
+							if (nearestpointsindex == -1)
 							{
 								if (!AddCPoint(Convert.ToInt32(fmCalibration.tbMapX.Text, CultureInfo.InvariantCulture), Convert.ToInt32(fmCalibration.tbMapY.Text, CultureInfo.InvariantCulture), 
 										 Convert.ToSingle(fmCalibration.tbLongitude.Text, CultureInfo.InvariantCulture), Convert.ToSingle(fmCalibration.tbLatitude.Text, CultureInfo.InvariantCulture)))
@@ -1614,6 +1615,7 @@ namespace gps
 							p2.Y = p1.Y;
 							prevcp = cpoint;
 						}
+						penpath.Dispose();
 					}
 					#endregion
 
@@ -1692,6 +1694,7 @@ namespace gps
 								i = 0;
 							}
 						}
+						penctrack.Dispose();
 					}
 					#endregion
 
@@ -1743,6 +1746,7 @@ namespace gps
 								i = 0;
 							}
 						}
+						pentrack.Dispose();
 						
 						GPSToMap(ref p1, track[m_TrackMaxSpeedIndex].Longitude, track[m_TrackMaxSpeedIndex].Latitude);
 						if (p1.X / zoomk - rectWindow.Left > 0 && 
@@ -1842,6 +1846,7 @@ namespace gps
 					lDebug.X, lDebug.Y, Color.Black, 10);
 				#endregion
 
+				dc.Dispose();
 				Graphics dc1 = this.CreateGraphics();
 				dc1.DrawImage(bmpBackbuffer, 0, 0);
 				dc1.Dispose();
@@ -1946,8 +1951,8 @@ namespace gps
 			s = Inet.Get(
 				"i.aspx?" +
 				"a=gm" + 
-				"&lat=" + lat + 
-				"&lon=" + lon + 
+				"&lat=" + lat.ToString(CultureInfo.InvariantCulture) + 
+				"&lon=" + lon.ToString(CultureInfo.InvariantCulture) + 
 				"&w=400&h=400&z=" + zoom + 
 				"&ph=" + ph + "&pv=" + pv +
 				"&s=r"
@@ -2039,6 +2044,7 @@ namespace gps
 			Pen pen = new Pen(color, width * ResK);
 			dc.DrawLine(pen, x - 6 * ResK, y, x + 6 * ResK, y);
 			dc.DrawLine(pen, x, y - 6 * ResK, x, y + 6 * ResK);
+			pen.Dispose();
 		}
 
 		private void DrawCircle(Graphics dc, int x, int y, Color color, float width)
@@ -2046,12 +2052,14 @@ namespace gps
 			Pen pen = new Pen(color, width);
 			dc.DrawEllipse(pen, x - 5 * ResK, y - 5 * ResK, 10 * ResK, 10 * ResK);
 			dc.DrawEllipse(pen, x - 1 * ResK, y - 1 * ResK, 2 * ResK, 2 * ResK);
+			pen.Dispose();
 		}
 
 		private void DrawPoint(Graphics dc, int x, int y, Color color)
 		{
 			Pen pen = new Pen(color, 2);
 			dc.DrawEllipse(pen, x - 1 * ResK, y - 1 * ResK, 2 * ResK, 2 * ResK);
+			pen.Dispose();
 		}
 
 		private void DrawText(Graphics dc, string text, int x, int y, Color color, int textsize)
@@ -2059,6 +2067,8 @@ namespace gps
 			SolidBrush orangeBrush = new SolidBrush(color);
 			Font arialFont = new Font("Arial", textsize, FontStyle.Bold);
 			dc.DrawString(text, arialFont, orangeBrush, x + 6 * ResK, y - 14 * ResK);
+			arialFont.Dispose();
+			orangeBrush.Dispose();
 		}
 
 		private void DrawCompass(Graphics dc, int x, int y, float course, Color color)
@@ -2071,6 +2081,7 @@ namespace gps
 			dc.DrawLine(pen, x - 8, y, x - 7, y);
 			dc.DrawLine(pen, x + 8, y, x + 7, y);
 			dc.DrawLine(pen, (int)(7 * Math.Sin(course) + x), (int)(7 * Math.Cos(course) + y), (int)(-7 * Math.Sin(course) + x), (int)(-7 * Math.Cos(course) + y));
+			pen.Dispose();
 		}
 
 		private void DecodeData()
@@ -2232,9 +2243,9 @@ namespace gps
 				"i.aspx?" +
 				"a=p" +
 				"&c=" + m_CustomerCode + 
-				"&x=" + gpsData.Latitude +
-				"&y=" + gpsData.Longitude +
-				"&z=" + gpsData.Altitude
+				"&x=" + gpsData.Latitude.ToString(CultureInfo.InvariantCulture) +
+				"&y=" + gpsData.Longitude.ToString(CultureInfo.InvariantCulture) +
+				"&z=" + gpsData.Altitude.ToString(CultureInfo.InvariantCulture)
 				);
 			if (s != "ERROR")
 			{
@@ -2256,9 +2267,9 @@ namespace gps
 					"i.aspx?" +
 					"a=p" +
 					"&c=" + m_CustomerCode + 
-					"&x=" + gpsData.Latitude +
-					"&y=" + gpsData.Longitude +
-					"&z=" + gpsData.Altitude;
+					"&x=" + gpsData.Latitude.ToString(CultureInfo.InvariantCulture) +
+					"&y=" + gpsData.Longitude.ToString(CultureInfo.InvariantCulture) +
+					"&z=" + gpsData.Altitude.ToString(CultureInfo.InvariantCulture);
 
 				try
 				{
@@ -2269,6 +2280,7 @@ namespace gps
 				}
 				catch
 				{
+					m_bSendingData = false;
 					return false;
 				}
 			}
@@ -2288,12 +2300,19 @@ namespace gps
 			catch
 			{
 				MessageBox.Show("Inet response error while sending data");
+				m_bSendingData = false;
 			}
 		}
 		private void SendDataReadCallBack(IAsyncResult asyncResult)
 		{
 			try
 			{
+				// the answer is handled on the window's thread, which owns the controls
+				if (this.InvokeRequired)
+				{
+					this.BeginInvoke(new AsyncCallback(SendDataReadCallBack), new object[] { asyncResult });
+					return;
+				}
 				RequestState rs = (RequestState)asyncResult.AsyncState;
 				Stream responseStream = rs.responseStream;
 				int read = responseStream.EndRead(asyncResult);
@@ -2323,6 +2342,7 @@ namespace gps
 			catch
 			{
 				MessageBox.Show("Inet reading error while sending data");
+				m_bSendingData = false;
 			}
 		}
 		private void EndSendData(string resp)
@@ -2368,6 +2388,7 @@ namespace gps
 				}
 				catch
 				{
+					m_bReceivingData = false;
 					return false;
 				}
 			}
@@ -2387,12 +2408,19 @@ namespace gps
 			catch
 			{
 				MessageBox.Show("Inet response error while receiving data");
+				m_bReceivingData = false;
 			}
 		}
 		private void ReceiveDataReadCallBack(IAsyncResult asyncResult)
 		{
 			try
 			{
+				// the answer is handled on the window's thread, which owns the controls
+				if (this.InvokeRequired)
+				{
+					this.BeginInvoke(new AsyncCallback(ReceiveDataReadCallBack), new object[] { asyncResult });
+					return;
+				}
 				RequestState rs = (RequestState)asyncResult.AsyncState;
 				Stream responseStream = rs.responseStream;
 				int read = responseStream.EndRead(asyncResult);
@@ -2422,6 +2450,7 @@ namespace gps
 			catch
 			{
 				MessageBox.Show("Inet reading error while receiving data");
+				m_bReceivingData = false;
 			}
 		}
 		private void EndReceiveData(string resp)
@@ -2730,12 +2759,13 @@ namespace gps
 
 			ctrack.Add(t);
 
-			if (trackMapPointsCurrent.Count > 0)
+			// null after SetMap until MyPaint makes the points again from ctrack
+			if (trackMapPointsCurrent != null && trackMapPointsCurrent.Count > 0)
 			{
 				p1 = (Point)trackMapPointsCurrent[trackMapPointsCurrent.Count - 1];
 			}
 			GPSToMap(ref p2, t.Longitude, t.Latitude);
-			if (p1 != p2)
+			if (trackMapPointsCurrent != null && p1 != p2)
 			{
 				trackMapPointsCurrent.Add(p2);
 			}
@@ -2865,9 +2895,10 @@ namespace gps
 
 		private bool LoadMaps()
 		{
+			FileStream fs = null;
 			try
 			{
-				FileStream fs = new FileStream(m_AppPath + "maps.bin", FileMode.Open);
+				fs = new FileStream(m_AppPath + "maps.bin", FileMode.Open);
 				StreamReader sr = new StreamReader(fs);
 				m_NumMaps = Convert.ToInt32(sr.ReadLine(), CultureInfo.InvariantCulture);
 				map = new Map[m_NumMaps];
@@ -2916,6 +2947,10 @@ namespace gps
 			}
 			catch
 			{
+				if (fs != null)
+				{
+					fs.Close();
+				}
 				return false;
 			}
 			return true;
@@ -3246,7 +3281,8 @@ namespace gps
 				zalrevo.SetValue("GPSEnabled", m_GPSEnabled, RegistryValueKind.DWord);
 				zalrevo.SetValue("InetEnabled", m_InetEnabled, RegistryValueKind.DWord);
 				zalrevo.SetValue("CustomerLogin", m_CustomerLogin, RegistryValueKind.String);
-				zalrevo.SetValue("CustomerPassword", m_CustomerPassword, RegistryValueKind.String);
+				// the password is kept encrypted for this user (DPAPI)
+				zalrevo.SetValue("CustomerPassword", Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(m_CustomerPassword), null, DataProtectionScope.CurrentUser)), RegistryValueKind.String);
 			}
 			catch(Exception ex) 
 			{
@@ -3418,6 +3454,14 @@ namespace gps
 
 				m_CustomerLogin = (string)zalrevo.GetValue("CustomerLogin", "");
 				m_CustomerPassword = (string)zalrevo.GetValue("CustomerPassword", "");
+				try
+				{
+					m_CustomerPassword = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(m_CustomerPassword), null, DataProtectionScope.CurrentUser));
+				}
+				catch
+				{
+					// kept as it is: a password saved in plain text by an earlier version
+				}
 			}
 			catch
 			{
@@ -3841,8 +3885,8 @@ namespace gps
 		{
 			string s = Inet.Get(
 				"i.aspx?" +
-				"a=l&l=" + login +
-				"&p=" + password
+				"a=l&l=" + Uri.EscapeDataString(login) +
+				"&p=" + Uri.EscapeDataString(password)
 				);
 			if (s != "ERROR")
 			{
@@ -3863,8 +3907,8 @@ namespace gps
 				menuItemFileLogin.Text = "Logging in...";
 				string get =
 					"i.aspx?" +
-					"a=l&l=" + login +
-					"&p=" + password;
+					"a=l&l=" + Uri.EscapeDataString(login) +
+					"&p=" + Uri.EscapeDataString(password);
 				try
 				{
 					WebRequest request = WebRequest.Create(Inet.m_ServerAddress + get);
@@ -3874,6 +3918,7 @@ namespace gps
 				}
 				catch
 				{
+					m_bLoggingIn = false;
 					return false;
 				}
 			}
@@ -3893,12 +3938,19 @@ namespace gps
 			catch
 			{
 				MessageBox.Show("Inet response error while logging in.");
+				m_bLoggingIn = false;
 			}
 		}
 		private void LoginReadCallBack(IAsyncResult asyncResult)
 		{
 			try
 			{
+				// the answer is handled on the window's thread, which owns the controls
+				if (this.InvokeRequired)
+				{
+					this.BeginInvoke(new AsyncCallback(LoginReadCallBack), new object[] { asyncResult });
+					return;
+				}
 				RequestState rs = (RequestState)asyncResult.AsyncState;
 				Stream responseStream = rs.responseStream;
 				int read = responseStream.EndRead(asyncResult);
@@ -3928,6 +3980,7 @@ namespace gps
 			catch
 			{
 				MessageBox.Show("Inet reading error while logging in.");
+				m_bLoggingIn = false;
 			}
 		}
 		public void EndLogin(string resp)
@@ -3980,7 +4033,7 @@ namespace gps
 			string s = Inet.Get(
 				"i.aspx?" +
 				"a=ms" + 
-				"&m=" + msgSend + 
+				"&m=" + Uri.EscapeDataString(msgSend) + 
 				"&c=" + m_CustomerCode +
 				"&r=" + m_JoinedRoomCode
 				);
@@ -4000,7 +4053,7 @@ namespace gps
 			return GetAsync(
 				"i.aspx?" +
 				"a=ms" + 
-				"&m=" + msgSend + 
+				"&m=" + Uri.EscapeDataString(msgSend) + 
 				"&c=" + m_CustomerCode +
 				"&r=" + m_JoinedRoomCode
 				);
@@ -4059,6 +4112,7 @@ namespace gps
 				}
 				catch
 				{
+					m_bGettingMessages = false;
 					return false;
 				}
 			}
@@ -4078,12 +4132,19 @@ namespace gps
 			catch
 			{
 				MessageBox.Show("Inet response error while getting new messages");
+				m_bGettingMessages = false;
 			}
 		}
 		private void GetMessagesReadCallBack(IAsyncResult asyncResult)
 		{
 			try
 			{
+				// the answer is handled on the window's thread, which owns the controls
+				if (this.InvokeRequired)
+				{
+					this.BeginInvoke(new AsyncCallback(GetMessagesReadCallBack), new object[] { asyncResult });
+					return;
+				}
 				RequestState rs = (RequestState)asyncResult.AsyncState;
 				Stream responseStream = rs.responseStream;
 				int read = responseStream.EndRead(asyncResult);
@@ -4113,6 +4174,7 @@ namespace gps
 			catch
 			{
 				MessageBox.Show("Inet reading error while getting new messages");
+				m_bGettingMessages = false;
 			}
 		}
 		private void EndGetMessages(string resp)
@@ -4120,7 +4182,7 @@ namespace gps
 			string line = "";
 			string msg = "";
 
-			if (resp != "0")
+			if (resp != "0" && resp != "ERROR")
 			{
 				StringReader sr = new StringReader(resp);
 				while ((line = sr.ReadLine()) != null)
@@ -4188,6 +4250,7 @@ namespace gps
 				catch
 				{
 					cbRooms.Items.Clear();
+					m_bGettingRoomList = false;
 					return false;
 				}
 			}
@@ -4207,12 +4270,19 @@ namespace gps
 			catch
 			{
 				MessageBox.Show("Inet response error while getting room list.");
+				m_bGettingRoomList = false;
 			}
 		}
 		private void GetRoomListReadCallBack(IAsyncResult asyncResult)
 		{
 			try
 			{
+				// the answer is handled on the window's thread, which owns the controls
+				if (this.InvokeRequired)
+				{
+					this.BeginInvoke(new AsyncCallback(GetRoomListReadCallBack), new object[] { asyncResult });
+					return;
+				}
 				RequestState rs = (RequestState)asyncResult.AsyncState;
 				Stream responseStream = rs.responseStream;
 				int read = responseStream.EndRead(asyncResult);
@@ -4243,6 +4313,7 @@ namespace gps
 			catch
 			{
 				MessageBox.Show("Inet reading error while getting room list.");
+				m_bGettingRoomList = false;
 			}
 		}
 		private void EndGetRoomList(string resp)
@@ -4503,8 +4574,8 @@ namespace gps
 			string s = Inet.Get(
 				"i.aspx?" +
 				"a=cr" +
-				"&r=" + roomname +
-				"&p=" + roompassword +
+				"&r=" + Uri.EscapeDataString(roomname) +
+				"&p=" + Uri.EscapeDataString(roompassword) +
 				"&c=" + m_CustomerCode
 				);
 			if (s != "ERROR")
@@ -4522,8 +4593,8 @@ namespace gps
 			return GetAsync(
 				"i.aspx?" +
 				"a=cr" +
-				"&r=" + roomname +
-				"&p=" + roompassword +
+				"&r=" + Uri.EscapeDataString(roomname) +
+				"&p=" + Uri.EscapeDataString(roompassword) +
 				"&c=" + m_CustomerCode
 				);
 		}
@@ -4779,6 +4850,12 @@ namespace gps
 		{
 			try
 			{
+				// the answer is handled on the window's thread, which owns the controls
+				if (this.InvokeRequired)
+				{
+					this.BeginInvoke(new AsyncCallback(ReadCallBack), new object[] { asyncResult });
+					return;
+				}
 				RequestState rs = (RequestState)asyncResult.AsyncState;
 				Stream responseStream = rs.responseStream;
 				int read = responseStream.EndRead(asyncResult);
@@ -4927,7 +5004,7 @@ namespace gps
 
 		private void cbRooms_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
-			if (cbRooms.SelectedIndex != 0)
+			if (cbRooms.SelectedIndex > 0)
 			{
 				m_CurrentRoomCode = ((Room)arRooms[cbRooms.SelectedIndex]).Code;
 					

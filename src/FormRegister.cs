@@ -461,8 +461,9 @@ namespace gps
                     "&d=" + FormMain.m_DeviceID;
                 
                 // The fixed reply words are tested first. Any other reply is parsed as an integer,
-                // and only a value above zero counts as success.
+                // and only a value above zero counts as success; other text is a registration error.
                 string strRet = Inet.Get(m_strReqURL);
+                int code;
                 if (strRet == "ALREADY")
                 {
                     MessageBox.Show("You're already registered under this name. Please login.");
@@ -476,7 +477,7 @@ namespace gps
                 {
                     MessageBox.Show("Registration server error. Please make sure that your PocketPC can open web pages in Internet Explorer.");
                 }
-                else if (Convert.ToInt32(strRet, System.Globalization.CultureInfo.InvariantCulture)>0)
+                else if (int.TryParse(strRet, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out code) && code>0)
                 {
                     MessageBox.Show("Registration successful. Please login.");
                     // Only success sets DialogResult, so every other outcome leaves the form open

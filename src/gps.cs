@@ -130,18 +130,17 @@ namespace gps
 
 		public static string Get(string getstring)
 		{
+			HttpWebResponse response = null;
 		    try
 		    {
 				// The argument is appended straight to the server address, so it must be a
 				// relative path and query with no leading slash.
 				HttpWebRequest request  = (HttpWebRequest)WebRequest.Create(m_ServerAddress + getstring);
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+                response = (HttpWebResponse)request.GetResponse();
                 Stream responsestream = response.GetResponseStream();
                 StreamReader streamreader = new StreamReader(responsestream);
                 string responsestring = streamreader.ReadToEnd();
 
-                // The stream, reader and response are only closed on success; an exception thrown
-                // after GetResponse leaves them for the garbage collector.
                 response.Close();
                 streamreader.Close();
                 responsestream.Close();
@@ -150,6 +149,11 @@ namespace gps
 		    }
 		    catch
 			{
+				// closing the response closes its stream and frees the connection
+				if (response != null)
+				{
+					response.Close();
+				}
 				// Every failure returns the literal text "ERROR", which a caller cannot tell apart
 				// from a server reply of that same text.
 				return "ERROR";
@@ -158,10 +162,11 @@ namespace gps
 
         public static byte[] GetFile(string getstring)
         {
+            HttpWebResponse response = null;
             try
             {
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(m_ServerAddress + getstring);
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+                response = (HttpWebResponse)request.GetResponse();
                 Stream responsestream = response.GetResponseStream();
                 BinaryReader streamreader = new BinaryReader(responsestream);
                 // ReadBytes stops at 500000 bytes or at end of stream, so a larger file comes back
@@ -176,6 +181,10 @@ namespace gps
             }
             catch
             {
+                if (response != null)
+                {
+                    response.Close();
+                }
                 // Any failure, from the request to the read, gives null, so callers must test for
                 // null before using the bytes.
                 return null;

@@ -91,9 +91,11 @@ namespace gps.Tests
 		/// </summary>
 		public static void Exit(FormMain f)
 		{
-			Click(f, "Start", "Exit");
-			// The program ends here; in the test process its timer must not tick on.
+			// The program ends at Exit; in the test process its timer must not tick on, and the
+			// answers to its last requests must reach the window while it is there.
 			Get<Timer>(f, "timer").Enabled = false;
+			Wait(() => !Get<bool>(f, "m_bSendingData") && !Get<bool>(f, "m_bReceivingData"));
+			Click(f, "Start", "Exit");
 			f.Dispose();
 		}
 
