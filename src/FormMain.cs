@@ -2307,12 +2307,6 @@ namespace gps
 		{
 			try
 			{
-				// the answer is handled on the window's thread, which owns the controls
-				if (this.InvokeRequired)
-				{
-					this.BeginInvoke(new AsyncCallback(SendDataReadCallBack), new object[] { asyncResult });
-					return;
-				}
 				RequestState rs = (RequestState)asyncResult.AsyncState;
 				Stream responseStream = rs.responseStream;
 				int read = responseStream.EndRead(asyncResult);
@@ -2415,12 +2409,6 @@ namespace gps
 		{
 			try
 			{
-				// the answer is handled on the window's thread, which owns the controls
-				if (this.InvokeRequired)
-				{
-					this.BeginInvoke(new AsyncCallback(ReceiveDataReadCallBack), new object[] { asyncResult });
-					return;
-				}
 				RequestState rs = (RequestState)asyncResult.AsyncState;
 				Stream responseStream = rs.responseStream;
 				int read = responseStream.EndRead(asyncResult);
@@ -2436,7 +2424,7 @@ namespace gps
 						string strContent = rs.requestData.ToString();
 						if (rs.request.RequestUri.Query.StartsWith("?a=g&r="))
 						{
-							EndReceiveData(strContent);
+							this.BeginInvoke(new EndHandler(EndReceiveData), new object[] { strContent });
 						}
 						else
 						{
@@ -3945,12 +3933,6 @@ namespace gps
 		{
 			try
 			{
-				// the answer is handled on the window's thread, which owns the controls
-				if (this.InvokeRequired)
-				{
-					this.BeginInvoke(new AsyncCallback(LoginReadCallBack), new object[] { asyncResult });
-					return;
-				}
 				RequestState rs = (RequestState)asyncResult.AsyncState;
 				Stream responseStream = rs.responseStream;
 				int read = responseStream.EndRead(asyncResult);
@@ -3966,7 +3948,7 @@ namespace gps
 						string strContent = rs.requestData.ToString();
 						if (rs.request.RequestUri.Query.StartsWith("?a=l&l="))
 						{
-							EndLogin(strContent);
+							this.BeginInvoke(new EndHandler(EndLogin), new object[] { strContent });
 						}
 						else
 						{
@@ -4139,12 +4121,6 @@ namespace gps
 		{
 			try
 			{
-				// the answer is handled on the window's thread, which owns the controls
-				if (this.InvokeRequired)
-				{
-					this.BeginInvoke(new AsyncCallback(GetMessagesReadCallBack), new object[] { asyncResult });
-					return;
-				}
 				RequestState rs = (RequestState)asyncResult.AsyncState;
 				Stream responseStream = rs.responseStream;
 				int read = responseStream.EndRead(asyncResult);
@@ -4160,7 +4136,7 @@ namespace gps
 						string strContent = rs.requestData.ToString();
 						if (rs.request.RequestUri.Query.StartsWith("?a=mg&c="))
 						{
-							EndGetMessages(strContent);
+							this.BeginInvoke(new EndHandler(EndGetMessages), new object[] { strContent });
 						}
 						else
 						{
@@ -4277,12 +4253,6 @@ namespace gps
 		{
 			try
 			{
-				// the answer is handled on the window's thread, which owns the controls
-				if (this.InvokeRequired)
-				{
-					this.BeginInvoke(new AsyncCallback(GetRoomListReadCallBack), new object[] { asyncResult });
-					return;
-				}
 				RequestState rs = (RequestState)asyncResult.AsyncState;
 				Stream responseStream = rs.responseStream;
 				int read = responseStream.EndRead(asyncResult);
@@ -4298,7 +4268,7 @@ namespace gps
 						string strContent = rs.requestData.ToString();
 						if (rs.request.RequestUri.Query.StartsWith("?a=rl"))
 						{
-							EndGetRoomList(strContent);
+							this.BeginInvoke(new EndHandler(EndGetRoomList), new object[] { strContent });
 						}
 						else
 						{
@@ -4307,7 +4277,7 @@ namespace gps
 					}
 					responseStream.Close();
 					m_bGettingRoomList = false;
-					btnJoin.Enabled = true;
+					this.BeginInvoke(new MethodInvoker(EnableJoin));
 				}
 			}
 			catch
@@ -4850,12 +4820,6 @@ namespace gps
 		{
 			try
 			{
-				// the answer is handled on the window's thread, which owns the controls
-				if (this.InvokeRequired)
-				{
-					this.BeginInvoke(new AsyncCallback(ReadCallBack), new object[] { asyncResult });
-					return;
-				}
 				RequestState rs = (RequestState)asyncResult.AsyncState;
 				Stream responseStream = rs.responseStream;
 				int read = responseStream.EndRead(asyncResult);
@@ -4871,19 +4835,19 @@ namespace gps
 						string strContent = rs.requestData.ToString();
 						if (rs.request.RequestUri.Query.StartsWith("?a=jr&c="))
 						{
-							EndJoinRoom(strContent);
+							this.BeginInvoke(new EndHandler(EndJoinRoom), new object[] { strContent });
 						}
 						else if (rs.request.RequestUri.Query.StartsWith("?a=er&m="))
 						{
-							EndExitRoom(strContent);
+							this.BeginInvoke(new EndHandler(EndExitRoom), new object[] { strContent });
 						}
 						else if (rs.request.RequestUri.Query.StartsWith("?a=cr&r="))
 						{
-							EndNewRoom(strContent);
+							this.BeginInvoke(new EndHandler(EndNewRoom), new object[] { strContent });
 						}
 						else if (rs.request.RequestUri.Query.StartsWith("?a=ms&m="))
 						{
-							EndSendMessage(strContent);
+							this.BeginInvoke(new EndHandler(EndSendMessage), new object[] { strContent });
 						}
 						else
 						{
@@ -5033,6 +4997,15 @@ namespace gps
 
 
 		#region Network Helper
+		// The answers come on other threads; the End handlers change the controls, so they are
+		// handed to the window's thread.
+		private delegate void EndHandler(string resp);
+
+		private void EnableJoin()
+		{
+			btnJoin.Enabled = true;
+		}
+
 		public class RequestState
 		{
 			private const int BUFFER_SIZE = 1024; 

@@ -4,6 +4,8 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
 
 namespace gps.Tests
 {
@@ -31,11 +33,16 @@ namespace gps.Tests
 		}
 
 		/// <summary>
-		/// A request made by hand, as from another device.
+		/// A request made by hand, as from another device. Under Mono the program's own requests
+		/// finish on the window's thread and may hold the connections that this one waits for, so
+		/// the window's messages are handled meanwhile.
 		/// </summary>
 		public string Get(string query)
 		{
-			return Inet.Get("i.aspx?" + query);
+			Task<string> get = Task.Run(() => Inet.Get("i.aspx?" + query));
+			while (!get.Wait(10))
+				Application.DoEvents();
+			return get.Result;
 		}
 
 		public void Dispose()

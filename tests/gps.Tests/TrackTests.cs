@@ -30,29 +30,41 @@ namespace gps.Tests
 		public void EnableRecordsFixesIntoTheNamedTrack()
 		{
 			UI.Prepare();
-			FormMain f = UI.Start();
-			try
+			using (new Server())
 			{
-				UI.Click(f, "Map", "Track > Enable", UI.Dialog<FormTrackNew>(d => d.tbName.Text = "ride", "OK"));
-				Assert.True(UI.Item(f, "Map", "Track > Enable").Checked);
-				Assert.True(UI.Item(f, "Map", "Track > Show").Checked);
+				FormMain f = UI.Start();
+				try
+				{
+					UI.Click(f, "Map", "Track > Enable", UI.Dialog<FormTrackNew>(d => d.tbName.Text = "ride", "OK"));
+					Assert.True(UI.Item(f, "Map", "Track > Enable").Checked);
+					Assert.True(UI.Item(f, "Map", "Track > Show").Checked);
 
-				GPSLib.GPSData = new GPSData { Status = true, Latitude = 60.03f, Longitude = 30.42f, Altitude = 12f, Speed = 40f, Course = 45f };
-				UI.Call(f, "DecodeData");
-				GPSLib.GPSData = new GPSData();
-				UI.Call(f, "DecodeData");
+					GPSData fix = new GPSData { Status = true, Latitude = 60.03f, Longitude = 30.42f, Altitude = 12f, Speed = 40f, Course = 45f };
+					GPSLib.GPSData = fix;
+					UI.Call(f, "DecodeData");
+					GPSLib.GPSData = new GPSData();
+					UI.Call(f, "DecodeData");
 
-				string[] files = Directory.GetFiles(UI.AppPath + "_logs", "*_ride.trk");
-				Assert.Single(files);
-				byte[] b = File.ReadAllBytes(files[0]);
-				Assert.Equal(28, b.Length);
-				Assert.Equal(30.42f, BitConverter.ToSingle(b, 8));
-				Assert.Equal(60.03f, BitConverter.ToSingle(b, 12));
-				Assert.Equal(40f, BitConverter.ToSingle(b, 20));
-			}
-			finally
-			{
-				UI.Exit(f);
+					string[] files = Directory.GetFiles(UI.AppPath + "_logs", "*_ride.trk");
+					Assert.Single(files);
+					byte[] b = File.ReadAllBytes(files[0]);
+					Assert.Equal(28, b.Length);
+					Assert.Equal(30.42f, BitConverter.ToSingle(b, 8));
+					Assert.Equal(60.03f, BitConverter.ToSingle(b, 12));
+					Assert.Equal(40f, BitConverter.ToSingle(b, 20));
+
+					// hidden, the track goes on across a change of map
+					UI.Click(f, "Map", "Track > Show");
+					UI.Click(f, "Map", "Zoom In");
+					GPSLib.GPSData = fix;
+					UI.Call(f, "DecodeData");
+					Assert.Equal(56, new FileInfo(files[0]).Length);
+				}
+				finally
+				{
+					GPSLib.GPSData = new GPSData();
+					UI.Exit(f);
+				}
 			}
 		}
 

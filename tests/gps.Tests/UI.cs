@@ -170,7 +170,7 @@ namespace gps.Tests
 		}
 
 		// A copy, since closing a form changes Application.OpenForms.
-		static List<Form> OpenForms()
+		public static List<Form> OpenForms()
 		{
 			List<Form> forms = new List<Form>();
 			foreach (Form open in Application.OpenForms)

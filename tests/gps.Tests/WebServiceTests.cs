@@ -1,6 +1,11 @@
+using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using Xunit;
 
 namespace gps.Tests
@@ -81,6 +86,9 @@ namespace gps.Tests
 			UI.Prepare();
 			using (new Server())
 			{
+				// where the decimal separator is a comma
+				CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+				Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
 				FormMain f = UI.Start();
 				try
 				{
@@ -97,6 +105,7 @@ namespace gps.Tests
 				}
 				finally
 				{
+					Thread.CurrentThread.CurrentCulture = culture;
 					UI.Exit(f);
 				}
 			}
@@ -119,6 +128,9 @@ namespace gps.Tests
 						Register(d, "anna", "a@example.com", "already registered");
 						Register(d, "boris", "b@example.com", "cannot create additional accounts");
 						Register(d, "boris", "", "Please enter your login, password and E-Mail");
+						// a page in place of the service's answer, as from a proxy
+						using (new Page("HTTP/1.0 200 OK\r\n\r\n<html>Service unavailable</html>"))
+							Register(d, "boris", "b@example.com", "Registration error.");
 					}, "Cancel"));
 				}
 				finally
@@ -148,13 +160,13 @@ namespace gps.Tests
 			UI.Prepare();
 			using (Server server = new Server())
 			{
-				Assert.Equal("1", server.Get("a=r&l=anna&p=secret&e=a@example.com&n=&c=&cn=&d=device1"));
+				Assert.Equal("1", server.Get("a=r&l=anna&p=" + Uri.EscapeDataString("s&c=+t") + "&e=a@example.com&n=&c=&cn=&d=device1"));
 				FormMain f = UI.Start();
 				MenuItem login = UI.Item(f, "Start", "Login/Register...");
 				UI.Click(f, "Start", "Login/Register...",
 					UI.Dialog<FormLogin>(d => { d.tbLogin.Text = "anna"; d.tbPassword.Text = "wrong"; }, "Login"),
 					UI.Box("Cannot login. Invalid login and/or password."),
-					UI.Dialog<FormLogin>(d => { d.tbLogin.Text = "anna"; d.tbPassword.Text = "secret"; d.cbAutoLogin.Checked = true; }, "Login"));
+					UI.Dialog<FormLogin>(d => { d.tbLogin.Text = "anna"; d.tbPassword.Text = "s&c=+t"; d.cbAutoLogin.Checked = true; }, "Login"));
 				Assert.Equal(1, FormMain.m_CustomerCode);
 				Assert.Equal("Zalrevo (anna)", f.Text);
 				Assert.Equal("Logout", login.Text);
@@ -166,10 +178,12 @@ namespace gps.Tests
 				{
 					Assert.False(d.cbAutoLogin.Checked);
 					d.tbLogin.Text = "anna";
-					d.tbPassword.Text = "secret";
+					d.tbPassword.Text = "s&c=+t";
 					d.cbAutoLogin.Checked = true;
 				}, "Login"));
 				UI.Exit(f);
+				// not kept as it is typed
+				Assert.DoesNotContain("s&c=+t", (string)Registry.CurrentUser.OpenSubKey("Software\\Zalrevo").GetValue("CustomerPassword"));
 
 				FormMain.m_CustomerCode = 0;
 				f = UI.Start();
@@ -210,6 +224,7 @@ namespace gps.Tests
 		public void PositionsAreSharedAndOtherUsersDrawnWithTheirDistance()
 		{
 			UI.Prepare(3);
+			UI.Setting("GPSSendInterval", 1);
 			UI.Setting("GPSReceiveInterval", 1);
 			UI.Setting("AutoLogin", 1);
 			UI.Setting("CustomerLogin", "anna");
@@ -220,6 +235,9 @@ namespace gps.Tests
 				server.Get("a=r&l=anna&p=secret&e=a@example.com&n=&c=&cn=&d=device1");
 				server.Get("a=r&l=boris&p=pw&e=b@example.com&n=&c=&cn=&d=device2");
 				server.Get("a=p&c=2&x=60.04&y=30.44&z=5");
+				// where the decimal separator is a comma
+				CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+				Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
 				FormMain f = UI.Start();
 				try
 				{
@@ -231,6 +249,32 @@ namespace gps.Tests
 					Assert.InRange(boris.Distance, 1200, 1327);
 					Assert.StartsWith("1\r\nanna\r\n60.03", server.Get("a=g&r=1"));
 
+					// The service out of reach for a while: the failed requests are shown, each in a box on
+					// its own thread, and then positions go both ways again.
+					string address = Inet.m_ServerAddress;
+					Inet.m_ServerAddress = "http://127.0.0.1:9/";
+					List<string> errors = new List<string>();
+					Assert.True(UI.Wait(() =>
+					{
+						int open = 0;
+						foreach (Form box in UI.OpenForms())
+							if (UI.Message(box) != null && box.IsHandleCreated)
+							{
+								open++;
+								if (!errors.Contains(UI.Message(box)))
+									errors.Add(UI.Message(box));
+								box.BeginInvoke(new MethodInvoker(() => box.DialogResult = DialogResult.OK));
+							}
+						if (errors.Count == 2)
+							Inet.m_ServerAddress = address;
+						return errors.Count == 2 && open == 0;
+					}));
+					Assert.Contains("Inet response error while sending data", errors);
+					string anna = server.Get("a=g&r=1");
+					Assert.True(UI.Wait(() => server.Get("a=g&r=1") != anna));
+					server.Get("a=p&c=2&x=60.05&y=30.44&z=5");
+					Assert.True(UI.Wait(() => ((User)FormMain.users[1]).Latitude == 60.05f));
+
 					// Both stand near the map's middle, drawn in black with boris's name.
 					Rectangle middle = new Rectangle(110, 110, 40, 30);
 					Assert.True(UI.Wait(() => UI.Drawn(f, Color.Black, middle)));
@@ -239,6 +283,7 @@ namespace gps.Tests
 				}
 				finally
 				{
+					Thread.CurrentThread.CurrentCulture = culture;
 					UI.Exit(f);
 				}
 			}
