@@ -3210,7 +3210,7 @@ namespace gps
 				if (FmPath.ShowDialog() == DialogResult.OK)
 				{
 					cpath = new ArrayList();
-					CPathFileName = m_AppPath + "_trks\\" + DateTime.Now.ToString("yy_MM_dd__HH_mm_ss") + "_" + FmPath.tbName.Text + ".pth";
+					CPathFileName = m_AppPath + "_trks\\" + DateTime.Now.ToString("yy_MM_dd__HH_mm_ss") + "_" + FileNamePart(FmPath.tbName.Text) + ".pth";
 					menuItemMapPathNew.Checked = true;
 					menuItemMapPathShow.Checked = true;
 				}
@@ -3535,13 +3535,23 @@ namespace gps
 				{
 					ctrack = new ArrayList();
 					trackMapPointsCurrent = new ArrayList();
-					CTrackFileName = m_AppPath + "_logs\\" + DateTime.Now.ToString("yy_MM_dd__HH_mm_ss") + "_" + fm.tbName.Text + ".trk";
+					CTrackFileName = m_AppPath + "_logs\\" + DateTime.Now.ToString("yy_MM_dd__HH_mm_ss") + "_" + FileNamePart(fm.tbName.Text) + ".trk";
 					MaxSpeed = AvgSpeed = 0f;
 					menuItemMapTrackEnabled.Checked = true;
 					menuItemMapTrackShow.Checked = true;
 				}
 				fm.Dispose();
 			}
+		}
+
+		// a typed name as part of a file name, so that the file stays in its folder
+		private static string FileNamePart(string name)
+		{
+			foreach (char c in Path.GetInvalidFileNameChars())
+			{
+				name = name.Replace(c, '_');
+			}
+			return name.Replace('\\', '_');
 		}
 
 		private void menuItemMapTrackStats_Click(object sender, System.EventArgs e)
@@ -3967,13 +3977,14 @@ namespace gps
 		}
 		public void EndLogin(string resp)
 		{
+			int code;
 			if (resp == "0")
 			{
 				menuItemFileLogin.Text = "Login/Register...";
 				MessageBox.Show("Cannot login. Invalid login and/or password.");
 				ShowLoginDlg();
 			}
-			else if (resp == "ERROR")
+			else if (resp == "ERROR" || !int.TryParse(resp, NumberStyles.Integer, CultureInfo.InvariantCulture, out code))
 			{
 				menuItemFileLogin.Text = "Login/Register...";
 				MessageBox.Show("Cannot login. Please check your internet connection.");
@@ -4570,7 +4581,8 @@ namespace gps
 		}
 		private void EndNewRoom(string resp)
 		{
-			if (resp == "0")
+			int code;
+			if (resp == "0" || !int.TryParse(resp, NumberStyles.Integer, CultureInfo.InvariantCulture, out code))
 			{
 				MessageBox.Show("Cannot create new room.");
 			}

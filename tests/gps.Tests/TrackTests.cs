@@ -35,7 +35,7 @@ namespace gps.Tests
 				FormMain f = UI.Start();
 				try
 				{
-					UI.Click(f, "Map", "Track > Enable", UI.Dialog<FormTrackNew>(d => d.tbName.Text = "ride", "OK"));
+					UI.Click(f, "Map", "Track > Enable", UI.Dialog<FormTrackNew>(d => d.tbName.Text = "home/ride", "OK"));
 					Assert.True(UI.Item(f, "Map", "Track > Enable").Checked);
 					Assert.True(UI.Item(f, "Map", "Track > Show").Checked);
 
@@ -45,7 +45,7 @@ namespace gps.Tests
 					GPSLib.GPSData = new GPSData();
 					UI.Call(f, "DecodeData");
 
-					string[] files = Directory.GetFiles(UI.AppPath + "_logs", "*_ride.trk");
+					string[] files = Directory.GetFiles(UI.AppPath + "_logs", "*_home_ride.trk");
 					Assert.Single(files);
 					byte[] b = File.ReadAllBytes(files[0]);
 					Assert.Equal(28, b.Length);

@@ -163,6 +163,9 @@ namespace gps.Tests
 				Assert.Equal("1", server.Get("a=r&l=anna&p=" + Uri.EscapeDataString("s&c=+t") + "&e=a@example.com&n=&c=&cn=&d=device1"));
 				FormMain f = UI.Start();
 				MenuItem login = UI.Item(f, "Start", "Login/Register...");
+				using (new Page("HTTP/1.0 200 OK\r\n\r\n<html>Service unavailable</html>"))
+					UI.Click(f, "Start", "Login/Register...", UI.Dialog<FormLogin>(d => d.tbLogin.Text = "anna", "Login"),
+						UI.Box("Cannot login. Please check your internet connection."));
 				UI.Click(f, "Start", "Login/Register...",
 					UI.Dialog<FormLogin>(d => { d.tbLogin.Text = "anna"; d.tbPassword.Text = "wrong"; }, "Login"),
 					UI.Box("Cannot login. Invalid login and/or password."),
