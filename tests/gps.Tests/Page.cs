@@ -7,8 +7,8 @@ using System.Threading;
 namespace gps.Tests
 {
 	/// <summary>
-	/// A web server that answers every request with the same raw HTTP response, as a proxy or a
-	/// broken connection may; the program is pointed at it while it runs.
+	/// A web server that answers every request with the same raw HTTP response, such as a proxy's
+	/// error page; the program is pointed at it while it runs.
 	/// </summary>
 	sealed class Page : IDisposable
 	{
