@@ -3991,7 +3991,7 @@ namespace gps
 			}
 			else
 			{
-				m_CustomerCode = Convert.ToInt32(resp, CultureInfo.InvariantCulture);
+				m_CustomerCode = code;
 				menuItemFileLogin.Text = "Logout";
 				this.Text = "Zalrevo (" + m_CustomerLogin + ")";
 			}
@@ -4588,7 +4588,7 @@ namespace gps
 			}
 			else
 			{
-				m_CurrentRoomCode = Convert.ToInt32(resp, CultureInfo.InvariantCulture);
+				m_CurrentRoomCode = code;
 				if (!InetGetRoomList())
 				{
 					MessageBox.Show("Cannot begin getting room list.");

@@ -261,13 +261,16 @@ namespace gps.Tests
 					{
 						int open = 0;
 						foreach (Form box in UI.OpenForms())
-							if (UI.Message(box) != null && box.IsHandleCreated)
+						{
+							string message = UI.Message(box);
+							if (message != null && box.IsHandleCreated)
 							{
 								open++;
-								if (!errors.Contains(UI.Message(box)))
-									errors.Add(UI.Message(box));
+								if (!errors.Contains(message))
+									errors.Add(message);
 								box.BeginInvoke(new MethodInvoker(() => box.DialogResult = DialogResult.OK));
 							}
+						}
 						if (errors.Count == 2)
 							Inet.m_ServerAddress = address;
 						return errors.Count == 2 && open == 0;
