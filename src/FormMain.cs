@@ -1439,7 +1439,6 @@ namespace gps
 		{
 			int i;
 			Rectangle r1;
-			Rectangle r2;
 			Graphics dc;
 			bool bLoadRequired = false;
 
@@ -1516,9 +1515,9 @@ namespace gps
 					if (bLoadRequired && !bLoadingMaps)
 					{
 						bLoadingMaps = true;
-						Thread thread3 = new Thread(new ThreadStart(this.loadThread));
-						thread3.Priority = ThreadPriority.BelowNormal;
-						thread3.Start();
+						Thread thread = new Thread(new ThreadStart(this.loadThread));
+						thread.Priority = ThreadPriority.BelowNormal;
+						thread.Start();
 					}
 					#endregion
 
@@ -2064,11 +2063,11 @@ namespace gps
 
 		private void DrawText(Graphics dc, string text, int x, int y, Color color, int textsize)
 		{
-			SolidBrush orangeBrush = new SolidBrush(color);
+			SolidBrush brush = new SolidBrush(color);
 			Font arialFont = new Font("Arial", textsize, FontStyle.Bold);
-			dc.DrawString(text, arialFont, orangeBrush, x + 6 * ResK, y - 14 * ResK);
+			dc.DrawString(text, arialFont, brush, x + 6 * ResK, y - 14 * ResK);
 			arialFont.Dispose();
-			orangeBrush.Dispose();
+			brush.Dispose();
 		}
 
 		private void DrawCompass(Graphics dc, int x, int y, float course, Color color)
@@ -2574,51 +2573,51 @@ namespace gps
 
 			if (m_CurrMap != 0 && map[m_CurrMap - 1].cpoints.Length >= 2)
 			{
-				float distx, disty;
-				distx = disty = float.MaxValue;
+				float dist, mindist;
+				dist = mindist = float.MaxValue;
 				
 				for (i = 0; i < map[m_CurrMap - 1].cpoints.Length; i++)
 				{
-					distx = (float)(map[m_CurrMap - 1].cpoints[i].X - X) * 
+					dist = (float)(map[m_CurrMap - 1].cpoints[i].X - X) * 
 						(float)(map[m_CurrMap - 1].cpoints[i].X - X) + 
 						(float)(map[m_CurrMap - 1].cpoints[i].Y - Y) * 
 						(float)(map[m_CurrMap - 1].cpoints[i].Y - Y);
 
-					if (distx < disty)
+					if (dist < mindist)
 					{
-						disty = distx;
+						mindist = dist;
 						pt1 = i;
 					}
 				}
-				distx = disty = float.MaxValue;
+				dist = mindist = float.MaxValue;
 
 				for (i = 0; i < map[m_CurrMap - 1].cpoints.Length; i++)
 				{
-					distx = (float)(map[m_CurrMap - 1].cpoints[i].X - X) * 
+					dist = (float)(map[m_CurrMap - 1].cpoints[i].X - X) * 
 						(float)(map[m_CurrMap - 1].cpoints[i].X - X) + 
 						(float)(map[m_CurrMap - 1].cpoints[i].Y - Y) * 
 						(float)(map[m_CurrMap - 1].cpoints[i].Y - Y);
 
-					if (distx < disty && i != pt1 && Math.Abs(map[m_CurrMap - 1].cpoints[pt1].X - map[m_CurrMap - 1].cpoints[i].X) > 50 &&
+					if (dist < mindist && i != pt1 && Math.Abs(map[m_CurrMap - 1].cpoints[pt1].X - map[m_CurrMap - 1].cpoints[i].X) > 50 &&
 						Math.Abs(map[m_CurrMap - 1].cpoints[pt1].Y - map[m_CurrMap - 1].cpoints[i].Y) > 50)
 					{
-						disty = distx;
+						mindist = dist;
 						pt2 = i;
 					}
 				}
 				if (pt2 == int.MaxValue)
 				{
-					distx = disty = float.MaxValue;
+					dist = mindist = float.MaxValue;
 					for (i = 0; i < map[m_CurrMap - 1].cpoints.Length; i++)
 					{
-						distx = (float)(map[m_CurrMap - 1].cpoints[i].X - X) * 
+						dist = (float)(map[m_CurrMap - 1].cpoints[i].X - X) * 
 							(float)(map[m_CurrMap - 1].cpoints[i].X - X) + 
 							(float)(map[m_CurrMap - 1].cpoints[i].Y - Y) * 
 							(float)(map[m_CurrMap - 1].cpoints[i].Y - Y);
 
-						if (distx < disty && i != pt1)
+						if (dist < mindist && i != pt1)
 						{
-							disty = distx;
+							mindist = dist;
 							pt2 = i;
 						}
 					}
@@ -3755,57 +3754,57 @@ namespace gps
 
 		private void menuItemFileOptions_Click(object sender, System.EventArgs e)
 		{
-			FormOptionsGPS fGeneralMenuOptions = new FormOptionsGPS();
+			FormOptionsGPS fOptionsGPS = new FormOptionsGPS();
 
 			if (m_ComPort == 0)
 			{
-				fGeneralMenuOptions.cbComPort.Text = "Auto";
+				fOptionsGPS.cbComPort.Text = "Auto";
 			}
 			else
 			{
-				fGeneralMenuOptions.cbComPort.Text = m_ComPort.ToString(CultureInfo.InvariantCulture);
+				fOptionsGPS.cbComPort.Text = m_ComPort.ToString(CultureInfo.InvariantCulture);
 			}
 			if (m_BaudRate == 0)
 			{
-				fGeneralMenuOptions.cbBaudRate.Text = "Auto";
+				fOptionsGPS.cbBaudRate.Text = "Auto";
 			}
 			else
 			{
-				fGeneralMenuOptions.cbBaudRate.Text = m_BaudRate.ToString(CultureInfo.InvariantCulture);
+				fOptionsGPS.cbBaudRate.Text = m_BaudRate.ToString(CultureInfo.InvariantCulture);
 			}
-			fGeneralMenuOptions.cbGPSSendInterval.Text = m_GPSSendInterval.ToString(CultureInfo.InvariantCulture);
-			fGeneralMenuOptions.cbGPSReceiveInterval.Text = m_GPSReceiveInterval.ToString(CultureInfo.InvariantCulture);
-			fGeneralMenuOptions.cbShowMyPosTo.SelectedIndex = m_ShowMyPosTo;
-			fGeneralMenuOptions.cbGPSEnabled.Checked = m_GPSEnabled;
+			fOptionsGPS.cbGPSSendInterval.Text = m_GPSSendInterval.ToString(CultureInfo.InvariantCulture);
+			fOptionsGPS.cbGPSReceiveInterval.Text = m_GPSReceiveInterval.ToString(CultureInfo.InvariantCulture);
+			fOptionsGPS.cbShowMyPosTo.SelectedIndex = m_ShowMyPosTo;
+			fOptionsGPS.cbGPSEnabled.Checked = m_GPSEnabled;
 
-			if (fGeneralMenuOptions.ShowDialog() == DialogResult.OK)
+			if (fOptionsGPS.ShowDialog() == DialogResult.OK)
 			{
-				if (fGeneralMenuOptions.cbComPort.Text == "Auto")
+				if (fOptionsGPS.cbComPort.Text == "Auto")
 				{
 					m_ComPort = 0;
 				}
 				else
 				{
-					m_ComPort = Convert.ToInt16(fGeneralMenuOptions.cbComPort.Text, CultureInfo.InvariantCulture);
+					m_ComPort = Convert.ToInt16(fOptionsGPS.cbComPort.Text, CultureInfo.InvariantCulture);
 				}
-				if (fGeneralMenuOptions.cbBaudRate.Text == "Auto")
+				if (fOptionsGPS.cbBaudRate.Text == "Auto")
 				{
 					m_BaudRate = 0;
 				}
 				else
 				{
-					m_BaudRate = Convert.ToInt32(fGeneralMenuOptions.cbBaudRate.Text, CultureInfo.InvariantCulture);
+					m_BaudRate = Convert.ToInt32(fOptionsGPS.cbBaudRate.Text, CultureInfo.InvariantCulture);
 				}
 
-				m_GPSSendInterval = Convert.ToInt32(fGeneralMenuOptions.cbGPSSendInterval.Text, CultureInfo.InvariantCulture);
-				m_GPSReceiveInterval = Convert.ToInt32(fGeneralMenuOptions.cbGPSReceiveInterval.Text, CultureInfo.InvariantCulture);
-				if (m_ShowMyPosTo != fGeneralMenuOptions.cbShowMyPosTo.SelectedIndex)
+				m_GPSSendInterval = Convert.ToInt32(fOptionsGPS.cbGPSSendInterval.Text, CultureInfo.InvariantCulture);
+				m_GPSReceiveInterval = Convert.ToInt32(fOptionsGPS.cbGPSReceiveInterval.Text, CultureInfo.InvariantCulture);
+				if (m_ShowMyPosTo != fOptionsGPS.cbShowMyPosTo.SelectedIndex)
 				{
 					string s = Inet.Get(
 						"i.aspx?" +
 						"a=st" +
 						"&c=" + m_CustomerCode +
-						"&s=" + (fGeneralMenuOptions.cbShowMyPosTo.SelectedIndex + 1)
+						"&s=" + (fOptionsGPS.cbShowMyPosTo.SelectedIndex + 1)
 						);
 					if (s != "1")
 					{
@@ -3813,11 +3812,11 @@ namespace gps
 					}
 					else
 					{
-						m_ShowMyPosTo = fGeneralMenuOptions.cbShowMyPosTo.SelectedIndex;
+						m_ShowMyPosTo = fOptionsGPS.cbShowMyPosTo.SelectedIndex;
 					}
 				}
 
-				if (fGeneralMenuOptions.cbGPSEnabled.Checked)
+				if (fOptionsGPS.cbGPSEnabled.Checked)
 				{
 					if (!InitGPS())
 					{
@@ -3841,7 +3840,7 @@ namespace gps
 					}
 				}
 			}
-			fGeneralMenuOptions.Dispose();
+			fOptionsGPS.Dispose();
 		}
 	
 		private bool InitGPS()
