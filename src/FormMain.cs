@@ -2294,7 +2294,7 @@ namespace gps
 				rs.response = request.EndGetResponse(asynchronousResult);
 				Stream responseStream = rs.response.GetResponseStream();
 				rs.responseStream = responseStream;
-				responseStream.BeginRead(rs.bufferRead, 0, 1024, new AsyncCallback(SendDataReadCallBack), rs);
+				responseStream.BeginRead(rs.bufferRead, 0, RequestState.BUFFER_SIZE, new AsyncCallback(SendDataReadCallBack), rs);
 			}
 			catch
 			{
@@ -2312,7 +2312,7 @@ namespace gps
 				if (read > 0)
 				{
 					rs.requestData.Append(Encoding.ASCII.GetString(rs.bufferRead, 0, read));
-					responseStream.BeginRead(rs.bufferRead, 0, 1024, new AsyncCallback(SendDataReadCallBack), rs);
+					responseStream.BeginRead(rs.bufferRead, 0, RequestState.BUFFER_SIZE, new AsyncCallback(SendDataReadCallBack), rs);
 				}
 				else
 				{
@@ -2396,7 +2396,7 @@ namespace gps
 				rs.response = request.EndGetResponse(asynchronousResult);
 				Stream responseStream = rs.response.GetResponseStream();
 				rs.responseStream = responseStream;
-				responseStream.BeginRead(rs.bufferRead, 0, 1024, new AsyncCallback(ReceiveDataReadCallBack), rs);
+				responseStream.BeginRead(rs.bufferRead, 0, RequestState.BUFFER_SIZE, new AsyncCallback(ReceiveDataReadCallBack), rs);
 			}
 			catch
 			{
@@ -2414,7 +2414,7 @@ namespace gps
 				if (read > 0)
 				{
 					rs.requestData.Append(Encoding.ASCII.GetString(rs.bufferRead, 0, read));
-					responseStream.BeginRead(rs.bufferRead, 0, 1024, new AsyncCallback(ReceiveDataReadCallBack), rs);
+					responseStream.BeginRead(rs.bufferRead, 0, RequestState.BUFFER_SIZE, new AsyncCallback(ReceiveDataReadCallBack), rs);
 				}
 				else
 				{
@@ -3930,7 +3930,7 @@ namespace gps
 				rs.response = request.EndGetResponse(asynchronousResult);
 				Stream responseStream = rs.response.GetResponseStream();
 				rs.responseStream = responseStream;
-				responseStream.BeginRead(rs.bufferRead, 0, 1024, new AsyncCallback(LoginReadCallBack), rs);
+				responseStream.BeginRead(rs.bufferRead, 0, RequestState.BUFFER_SIZE, new AsyncCallback(LoginReadCallBack), rs);
 			}
 			catch
 			{
@@ -3948,7 +3948,7 @@ namespace gps
 				if (read > 0)
 				{
 					rs.requestData.Append(Encoding.ASCII.GetString(rs.bufferRead, 0, read));
-					responseStream.BeginRead(rs.bufferRead, 0, 1024, new AsyncCallback(LoginReadCallBack), rs);
+					responseStream.BeginRead(rs.bufferRead, 0, RequestState.BUFFER_SIZE, new AsyncCallback(LoginReadCallBack), rs);
 				}
 				else
 				{
@@ -4119,7 +4119,7 @@ namespace gps
 				rs.response = request.EndGetResponse(asynchronousResult);
 				Stream responseStream = rs.response.GetResponseStream();
 				rs.responseStream = responseStream;
-				responseStream.BeginRead(rs.bufferRead, 0, 1024, new AsyncCallback(GetMessagesReadCallBack), rs);
+				responseStream.BeginRead(rs.bufferRead, 0, RequestState.BUFFER_SIZE, new AsyncCallback(GetMessagesReadCallBack), rs);
 			}
 			catch
 			{
@@ -4137,7 +4137,7 @@ namespace gps
 				if (read > 0)
 				{
 					rs.requestData.Append(Encoding.ASCII.GetString(rs.bufferRead, 0, read));
-					responseStream.BeginRead(rs.bufferRead, 0, 1024, new AsyncCallback(GetMessagesReadCallBack), rs);
+					responseStream.BeginRead(rs.bufferRead, 0, RequestState.BUFFER_SIZE, new AsyncCallback(GetMessagesReadCallBack), rs);
 				}
 				else
 				{
@@ -4251,7 +4251,7 @@ namespace gps
 				rs.response = request.EndGetResponse(asynchronousResult);
 				Stream responseStream = rs.response.GetResponseStream();
 				rs.responseStream = responseStream;
-				responseStream.BeginRead(rs.bufferRead, 0, 1024, new AsyncCallback(GetRoomListReadCallBack), rs);
+				responseStream.BeginRead(rs.bufferRead, 0, RequestState.BUFFER_SIZE, new AsyncCallback(GetRoomListReadCallBack), rs);
 			}
 			catch
 			{
@@ -4269,7 +4269,7 @@ namespace gps
 				if (read > 0)
 				{
 					rs.requestData.Append(Encoding.ASCII.GetString(rs.bufferRead, 0, read));
-					responseStream.BeginRead(rs.bufferRead, 0, 1024, new AsyncCallback(GetRoomListReadCallBack), rs);
+					responseStream.BeginRead(rs.bufferRead, 0, RequestState.BUFFER_SIZE, new AsyncCallback(GetRoomListReadCallBack), rs);
 				}
 				else
 				{
@@ -4820,7 +4820,7 @@ namespace gps
 				rs.response = request.EndGetResponse(asynchronousResult);
 				Stream responseStream = rs.response.GetResponseStream();
 				rs.responseStream = responseStream;
-				responseStream.BeginRead(rs.bufferRead, 0, 1024, new AsyncCallback(ReadCallBack), rs);
+				responseStream.BeginRead(rs.bufferRead, 0, RequestState.BUFFER_SIZE, new AsyncCallback(ReadCallBack), rs);
 			}
 			catch
 			{
@@ -4837,7 +4837,7 @@ namespace gps
 				if (read > 0)
 				{
 					rs.requestData.Append(Encoding.ASCII.GetString(rs.bufferRead, 0, read));
-					responseStream.BeginRead(rs.bufferRead, 0, 1024, new AsyncCallback(ReadCallBack), rs);
+					responseStream.BeginRead(rs.bufferRead, 0, RequestState.BUFFER_SIZE, new AsyncCallback(ReadCallBack), rs);
 				}
 				else
 				{
@@ -5019,7 +5019,7 @@ namespace gps
 
 		public class RequestState
 		{
-			private const int BUFFER_SIZE = 1024; 
+			public const int BUFFER_SIZE = 1024; 
 			public StringBuilder requestData;
 			public byte[] bufferRead;
 			public WebRequest request;
