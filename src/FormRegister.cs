@@ -449,7 +449,7 @@ namespace gps
             {
                 // Each typed value passes through Uri.EscapeDataString, so characters such as '&',
                 // '=' and spaces stay inside their own parameter.
-                string m_strReqURL = 
+                string strReqURL = 
                     "i.aspx?" +
                     "a=r" +
                     "&l=" + Uri.EscapeDataString(tbLogin.Text) + 
@@ -462,7 +462,7 @@ namespace gps
                 
                 // The fixed reply words are tested first. Any other reply is parsed as an integer,
                 // and only a value above zero counts as success; other text is a registration error.
-                string strRet = Inet.Get(m_strReqURL);
+                string strRet = Inet.Get(strReqURL);
                 int code;
                 if (strRet == "ALREADY")
                 {
