@@ -30,7 +30,7 @@ class PInvoke
 	{
 		MEMORY_STATUS status = new MEMORY_STATUS();
 		// 32 bytes is the size of MEMORY_STATUS: eight 4-byte fields.
-		status.dwLength = (uint)32;
+		status.dwLength = 32;
 		GlobalMemoryStatus(ref status);
 		return status.dwAvailPhys;
 	}
