@@ -919,8 +919,8 @@ namespace gps
 			{
 				if (bMouseDown == true)
 				{
-					hScrollBar.Value = Math.Min(hScrollBar.Maximum, Math.Max(0, hScrollBar.Value + m_xMousePrev - e.X));
-					vScrollBar.Value = Math.Min(vScrollBar.Maximum, Math.Max(0, vScrollBar.Value + m_yMousePrev - e.Y));
+					hScrollBar.Value = InRange(hScrollBar, hScrollBar.Value + m_xMousePrev - e.X);
+					vScrollBar.Value = InRange(vScrollBar, vScrollBar.Value + m_yMousePrev - e.Y);
 					MyPaint();
 				}
 			}
@@ -1141,8 +1141,8 @@ namespace gps
 					}
 					else if (menuItemMapNavigate.Checked)
 					{
-						hScrollBar.Value = Math.Min(hScrollBar.Maximum, Math.Max(0, hScrollBar.Value + m_xMouseDown - m_cxClientSize / 2));
-						vScrollBar.Value = Math.Min(vScrollBar.Maximum, Math.Max(0, vScrollBar.Value + m_yMouseDown - m_cyClientSize / 2));
+						hScrollBar.Value = InRange(hScrollBar, hScrollBar.Value + m_xMouseDown - m_cxClientSize / 2);
+						vScrollBar.Value = InRange(vScrollBar, vScrollBar.Value + m_yMouseDown - m_cyClientSize / 2);
 					}
 				}
 			}
@@ -2711,9 +2711,9 @@ namespace gps
 					if (menuItemMapCenter.Checked)
 					{
 						// kept within the scroll bars, whose handlers grow the map at its edges
-						hScrollBar.Value = Math.Min(hScrollBar.Maximum, Math.Max(0, currpos.X / zoomk - m_cxClientSize / 2));
+						hScrollBar.Value = InRange(hScrollBar, currpos.X / zoomk - m_cxClientSize / 2);
 						rectWindow.X = hScrollBar.Value;
-						vScrollBar.Value = Math.Min(vScrollBar.Maximum, Math.Max(0, currpos.Y / zoomk - m_cyClientSize / 2));
+						vScrollBar.Value = InRange(vScrollBar, currpos.Y / zoomk - m_cyClientSize / 2);
 						rectWindow.Y = vScrollBar.Value;
 					}
 				}
@@ -3166,6 +3166,12 @@ namespace gps
 			return base.IsInputKey(keyData);
 		}
 
+		// A scroll bar value kept within its range, as setting Value needs.
+		private static int InRange(ScrollBar bar, int value)
+		{
+			return Math.Min(bar.Maximum, Math.Max(bar.Minimum, value));
+		}
+
 		private void FormMain_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
 		{
 			if (m_CurrMap != 0 && m_PDAButtonsEnabled)
@@ -3173,19 +3179,19 @@ namespace gps
 				switch (e.KeyData)
 				{
 					case System.Windows.Forms.Keys.Left:
-						hScrollBar.Value = Math.Max(0, hScrollBar.Value - hScrollBar.LargeChange / 2);
+						hScrollBar.Value = InRange(hScrollBar, hScrollBar.Value - hScrollBar.LargeChange / 2);
 						menuItemMapCenter.Checked = false;
 						break;
 					case System.Windows.Forms.Keys.Right:
-						hScrollBar.Value = Math.Min(hScrollBar.Maximum, hScrollBar.Value + hScrollBar.LargeChange / 2);
+						hScrollBar.Value = InRange(hScrollBar, hScrollBar.Value + hScrollBar.LargeChange / 2);
 						menuItemMapCenter.Checked = false;
 						break;
 					case System.Windows.Forms.Keys.Up:
-						vScrollBar.Value = Math.Max(0, vScrollBar.Value - vScrollBar.LargeChange / 2);
+						vScrollBar.Value = InRange(vScrollBar, vScrollBar.Value - vScrollBar.LargeChange / 2);
 						menuItemMapCenter.Checked = false;
 						break;
 					case System.Windows.Forms.Keys.Down:
-						vScrollBar.Value = Math.Min(vScrollBar.Maximum, vScrollBar.Value + vScrollBar.LargeChange / 2);
+						vScrollBar.Value = InRange(vScrollBar, vScrollBar.Value + vScrollBar.LargeChange / 2);
 						menuItemMapCenter.Checked = false;
 						break;
 					case System.Windows.Forms.Keys.Return:
